@@ -28,7 +28,6 @@ namespace Quavefen
     using Windows.UI.ViewManagement;
     using Windows.UI.Xaml;
     using Windows.UI.Xaml.Controls;
-    using Windows.UI.Xaml.Interop;
     using Windows.UI.Xaml.Markup;
     using Windows.UI.Xaml.Media;
     using Windows.UI.Xaml.Media.Animation;
@@ -360,7 +359,7 @@ namespace Quavefen
                     {
                         items.AddRange(sugResults.Select((item) =>
                         {
-                            return new ei<EuDBIndex, int>(item, item.RecordType);
+                            return new { item, itemType = item.RecordType };
                         }).Select(pair => new SearchItemViewModel()
                         {
                             TaskFlag = TaskId,
@@ -382,7 +381,7 @@ namespace Quavefen
             }
             items.AddRange(results.Select((item) =>
             {
-                return new ei<EuDBIndex, int>(item, item.RecordType);
+                return new { item, itemType = item.RecordType };
             }).Select(pair => new SearchItemViewModel()
             {
                 TaskFlag = TaskId,

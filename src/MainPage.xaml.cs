@@ -10,14 +10,10 @@ using Windows.UI.Xaml.Navigation;
 using Windows.UI.Xaml.Media;
 using Windows.Foundation;
 using Windows.Storage;
-using Windows.UI.Input;
 using libdict;
 using Windows.Media.Capture;
 using Windows.Media.MediaProperties;
-using Windows.Media.Playback;
 using Windows.Graphics.Display;
-using Windows.System.Display;
-using Windows.Media.Core;
 using Windows.Storage.Streams;
 using Quavefen.Common;
 using Quavefen.ViewModels;
@@ -312,7 +308,7 @@ namespace Quavefen
             var isHistory = Equals(SearchListView.ItemsSource, App.ViewModel.HistoryWordList);
             var dataDic = new Dictionary<string, object>
             {
-                {"query_intent_source_type", isHistory ? QuavefenConstants.IntentType.QueryFromHistory : QuavefenConstants.IntentType.QueryFromSearch},
+                {"query_intent_source_type", isHistory ? QuavefenConstants.IntentType.WordDetailHistory : QuavefenConstants.IntentType.WordDetailSearch},
                 {"query_intent_dbindex", simpleModel.DbIndex}
             };
             PhoneAppUtils.StartPushWordExpDetailPageAction(this, dataDic);
@@ -403,10 +399,10 @@ namespace Quavefen
                 {
                     "studyCategory_intent_type",
                     item.EuCategory.Catid == -2
-                        ? QuavefenConstants.IntentType.QueryFromStudyListNote
+                        ? QuavefenConstants.IntentType.StudyCategoryNote
                         : item.EuCategory.Catid == -3
-                            ? QuavefenConstants.IntentType.QueryFromStudyListHistory
-                            : QuavefenConstants.IntentType.QueryFromStudyListSingle
+                            ? QuavefenConstants.IntentType.StudyCategoryQueryHistory
+                            : QuavefenConstants.IntentType.StudyCategoryStudyWord
                 },
                 {"studyCategory_id", item.EuCategory.Catid},
                 {"studyCategory_title", item.ItemName}
@@ -479,8 +475,8 @@ namespace Quavefen
                                                             {
                                                                 "studyCategory_intent_type",
                                                                 model.EuCategory.Catid == -2
-                                                                    ? QuavefenConstants.IntentType.QueryFromStudyListNote
-                                                                    : QuavefenConstants.IntentType.QueryFromStudyListSingle
+                                                                    ? QuavefenConstants.IntentType.StudyCategoryNote
+                                                                    : QuavefenConstants.IntentType.StudyCategoryStudyWord
                                                             },
                                                             {"studyCategory_id", model.EuCategory.Catid},
                                                             {"studyCategory_title", model.ItemName}

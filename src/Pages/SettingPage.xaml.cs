@@ -7,9 +7,7 @@ using Windows.UI.Xaml.Controls;
 using Windows.UI.Xaml.Input;
 using Quavefen.Common;
 using Windows.System;
-using QuavefenUwp;
 using Quavefen.Support;
-using ZXingPage;
 using Quavefen.Support.UI;
 using Windows.ApplicationModel;
 using Windows.Graphics.Display;
@@ -19,7 +17,7 @@ using Windows.ApplicationModel.Store;
 
 namespace Quavefen.Pages
 {
-    public sealed partial class SettingPage : Page, IVerifyFinishDelegagte
+    public sealed partial class SettingPage : Page, ZXingPage.IVerifyFinishDelegagte
     {
         private readonly NavigationHelper _navigationHelper;
         public static App.LoginActionEventHandler LoginEventHandler;

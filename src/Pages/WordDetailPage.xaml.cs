@@ -11,13 +11,11 @@ using Windows.Phone.UI.Input;
 using Windows.Storage;
 using Windows.Storage.Streams;
 using Windows.UI;
-using Windows.UI.Text;
 using Windows.UI.Xaml;
 using Windows.UI.Xaml.Controls;
 using Windows.UI.Xaml.Controls.Primitives;
 using Windows.UI.Xaml.Media;
 using Windows.UI.Xaml.Navigation;
-using Windows.Web.Http;
 using Quavefen.Common;
 using System.Runtime.CompilerServices;
 using Quavefen.Entity;
@@ -126,7 +124,7 @@ namespace Quavefen.Pages
                 else
                 {
                     _jumpHistory.Clear();
-                    if (_sourceType != QuavefenConstants.IntentType.Unknown)
+                    if (_sourceType != QuavefenConstants.IntentType.WordDetailAppJump)
                     {
                         HardwareButtons.BackPressed -= HardwareButtons_BackPressed;
                     }
@@ -137,7 +135,7 @@ namespace Quavefen.Pages
                     }
                     else
                     {
-                        if (UseSystemBack || _sourceType == QuavefenConstants.IntentType.Unknown)
+                        if (UseSystemBack || _sourceType == QuavefenConstants.IntentType.WordDetailAppJump)
                         {
                             UseSystemBack = false;
                             PhoneAppUtils.RegisterMainPage(); //从其他程序跳转过来
@@ -178,7 +176,7 @@ namespace Quavefen.Pages
                     ReloadPage();
                 }
             }
-            if (_sourceType != QuavefenConstants.IntentType.Unknown)
+            if (_sourceType != QuavefenConstants.IntentType.WordDetailAppJump)
             {
                 HardwareButtons.BackPressed += HardwareButtons_BackPressed;
             }
@@ -191,7 +189,7 @@ namespace Quavefen.Pages
         protected override void OnNavigatedFrom(NavigationEventArgs e)
         {
             base.OnNavigatedFrom(e);
-            if (_sourceType != QuavefenConstants.IntentType.Unknown)
+            if (_sourceType != QuavefenConstants.IntentType.WordDetailAppJump)
             {
                 HardwareButtons.BackPressed -= HardwareButtons_BackPressed;
             }
@@ -737,7 +735,7 @@ namespace Quavefen.Pages
 
         private void PrevWordButton_OnClick(object sender, RoutedEventArgs e)
         {
-            if (_sourceType == QuavefenConstants.IntentType.Unknown)
+            if (_sourceType == QuavefenConstants.IntentType.WordDetailAppJump)
             {
                 return;
             }
@@ -774,7 +772,7 @@ namespace Quavefen.Pages
 
         private void NextWordButton_OnClick(object sender, RoutedEventArgs e)
         {
-            if (_sourceType == QuavefenConstants.IntentType.Unknown)
+            if (_sourceType == QuavefenConstants.IntentType.WordDetailAppJump)
             {
                 return;
             }

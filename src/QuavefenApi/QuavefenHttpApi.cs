@@ -35,7 +35,7 @@ namespace Quavefen.QuavefenApi
         /// <param name="doneDelegate">回传结果</param>
         public static async void GetOnlineListAction(ObservableCollection<QuaveFenInfo> expList, ObservableCollection<QuaveFenInfo> speechList, RequestDoneDelegate doneDelegate)
         {
-            var apiFullPath = string.Format("http://api.dictservice.example/api/v2/dictlib/list?db_engine=11&serialcode=&client=IPHONE&ver=6.2.0&productid={1}&appid={0}", QuavefenSetting.WP_Product_Id, QuavefenSetting.ProductId);
+            var apiFullPath = string.Format("http://api.dictservice.example/api/v2/dictlib/list?db_engine=11&serialcode=&client=IPHONE&ver=6.2.0&productid={1}&appid={0}", QuavefenSetting.WP_Product_Id, Support.QuavefenConstants.ProductId);
             var retobj = await QuavefenHttpApi.GetAsyncTask(new Uri(apiFullPath));
             if (!string.IsNullOrEmpty(retobj))
             {

@@ -14,13 +14,11 @@ using Windows.UI.Xaml.Controls;
 using Windows.UI.Xaml.Input;
 using Windows.UI.Xaml.Markup;
 using Windows.Foundation;
-using Windows.UI.Xaml.Documents;
 using Windows.UI.Xaml.Media;
 using Windows.UI.Xaml.Navigation;
 using Quavefen.Common;
 using Quavefen.QuavefenApi;
 using Quavefen.PrivateRes;
-using Quavefen.Support.IO;
 using Quavefen.Support.UI;
 using Quavefen.ViewModels;
 using libdict;
@@ -40,6 +38,12 @@ public sealed partial class DictCategoryListPage : Page, IComponentConnector {
    public static CancellationTokenSource GetCts() {
     if (_cts == null) _cts = new CancellationTokenSource();
     return _cts;
+   }
+
+   public DictCategoryListPage() {
+    InitializeComponent();
+    _navigationHelper = new NavigationHelper(this, false);
+    Loaded += PageLoaded;
    }
 
    public NavigationHelper NavigationHelper {
