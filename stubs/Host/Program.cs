@@ -284,7 +284,8 @@ namespace PhoneHost
             switch (verb)
             {
                 case "type":
-                    Touch(() => HostScreen.Type(element, tail), first + " is not a text box that takes text");
+                    var typed = tail.Length > 1 && tail[0] == '"' && tail[^1] == '"' ? tail[1..^1] : tail;
+                    Touch(() => HostScreen.Type(element, typed), first + " is not a text box that takes text");
                     break;
                 case "key":
                     if (!Enum.TryParse<VirtualKey>(tail, true, out var key)) return Fail("unknown key: " + tail);
