@@ -74,9 +74,11 @@ public class LookupTests
         Assert.Contains("\"Forms of go\" secondary", forms);
         Assert.DoesNotContain("NextWordButton", forms);
         Assert.Contains("NextWordButton (Button)", phone.Do("tap AAppBar_Assist"));
-        // Opened by Enter at position 0 of the search list: prev wraps to the last item, next wraps to the first.
-        Assert.Contains("| goose\n", phone.Do("tap PrevWordButton"));
+        // Opened by Enter at position 1 of the search list (after the forms suggestion): prev and next step from there.
+        Assert.Contains("| good\n", phone.Do("tap NextWordButton"));
+        Assert.Contains("| goose\n", phone.Do("tap NextWordButton"));
         Assert.Contains("| past tense went", phone.Do("tap NextWordButton"));
+        Assert.Contains("| goose\n", phone.Do("tap PrevWordButton"));
     }
 
     [Fact]

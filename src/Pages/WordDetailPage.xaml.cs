@@ -167,6 +167,7 @@ namespace Quavefen.Pages
             {
                 _currentEuDbIndex = (EuDBIndex)param["query_intent_dbindex"];
                 _sourceType = (QuavefenConstants.IntentType)param["query_intent_source_type"];
+                _index = FindNextWordList()?.ToList().FindIndex(item => ReferenceEquals(item.DbIndex, _currentEuDbIndex)) ?? 0;
                 if (Equals(_sourceType, QuavefenConstants.IntentType.WordDetailWordList) || Equals(_sourceType, QuavefenConstants.IntentType.WordDetailNoteList))
                 {
                     _groupKey = (String)param["query_intent_groupkey"];
