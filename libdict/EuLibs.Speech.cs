@@ -2,7 +2,9 @@ using System;
 using System.Collections.Generic;
 using System.IO;
 using System.Linq;
+using System.Net.Http;
 using System.Text;
+using System.Text.Json;
 using System.Threading.Tasks;
 using Windows.Foundation;
 using Windows.Storage;
@@ -13,18 +15,37 @@ namespace libdict
     {
         #region Translation, speech and sounds (issue 6)
 
-        public Task<EuTranslationResult> GetTranslation(string text, string fromLang, string toLang, string tag)
-        {
-            return Task.FromException<EuTranslationResult>(new NotImplementedException("Translation: issue 6."));
-        }
+        private const string SpeechApi = "http://api.dictservice.example/api/v2/";
+        private static readonly HttpClient SpeechHttp = new HttpClient();
 
-        public Task<bool> SpeakLine(string line, int libId, string toFileName)
+        public async Task<EuTranslationResult> GetTranslation(string text, string fromLang, string toLang, string tag)
         {
-            return Task.FromException<bool>(new NotImplementedException("Speech: issue 6."));
+            var json = await SpeechHttp.GetStringAsync(SpeechApi + "translate?text=" + Uri.EscapeDataString(text)
+                + "&from=" + Uri.EscapeDataString(fromLang) + "&to=" + Uri.EscapeDataString(toLang));
+            using (var doc = JsonDocument.Parse(json))
+            {
+                return new EuTranslationResult { Result = doc.RootElement.GetProperty("result").GetString() };
+            }
         }
 
         /// <summary>
-        /// Writes the sound a page's sound/ link names ("dicId/key", a sound of that dictionary)
+        /// Writes the spoken line into the temporary folder under toFileName (libId: -1 default, 4010 UK, 4005 US voice).
+        /// </summary>
+        public Task<bool> SpeakLine(string line, int libId, string toFileName)
+        {
+            return DownloadToTemp(SpeechApi + "speak?text=" + Uri.EscapeDataString(line) + "&voice=" + libId, toFileName);
+        }
+
+        private async Task<bool> DownloadToTemp(string url, string fileName)
+        {
+            var data = await SpeechHttp.GetByteArrayAsync(url);
+            Directory.CreateDirectory(_tempDir);
+            File.WriteAllBytes(Path.Combine(_tempDir, fileName), data);
+            return true;
+        }
+
+        /// <summary>
+        /// Writes the sound a page's sound/ link names ("dicId/key", a sound of that dictionary, or a URL)
         /// into the temporary folder under fileName; false when there is no such sound.
         /// </summary>
         public Task<bool> ProcessSoundUrl(string url, string fileName)
@@ -33,7 +54,7 @@ namespace libdict
             {
                 if (url == null || url.StartsWith("http", StringComparison.OrdinalIgnoreCase))
                 {
-                    return Task.FromException<bool>(new NotImplementedException("Sounds from the web: issue 6."));
+                    return DownloadToTemp(url, fileName);
                 }
                 byte[] wav;
                 lock (_sync)
@@ -49,7 +70,7 @@ namespace libdict
                     var sound = dict == null ? null : dict.Sound(key);
                     if (sound != null && sound.StartsWith("http", StringComparison.OrdinalIgnoreCase))
                     {
-                        return Task.FromException<bool>(new NotImplementedException("Sounds from the web: issue 6."));
+                        return DownloadToTemp(sound, fileName);
                     }
                     wav = dict == null ? null : dict.SoundWav(key);
                 }
