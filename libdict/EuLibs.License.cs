@@ -1,28 +1,69 @@
 using System;
+using System.Net;
+using System.Net.Http;
 using System.Threading.Tasks;
+using Windows.Security.Cryptography;
+using Windows.Storage;
+using Windows.System.Profile;
 
 namespace libdict
 {
     public partial class EuLibs
     {
+        private const string LicenseApi = "http://api.dictservice.example/api/v2/license/";
+        private static readonly HttpClient LicenseClient = new HttpClient();
+
+        // Set only when the licence server accepts, for this run; nothing stored sets it.
+        private bool _proVersion;
+
         public bool IsProVersion()
         {
-            throw new NotImplementedException("Licence: issue 9.");
+            return _proVersion;
         }
 
         public string GetMachineCode()
         {
-            throw new NotImplementedException("Licence: issue 9.");
+            return CryptographicBuffer.EncodeToHexString(HardwareIdentification.GetPackageSpecificToken(null).Id).ToUpperInvariant();
         }
 
-        public Task<int> StartVerifyLicense(string code)
+        /// <summary>1 accepted, 0 refused, -1 no answer.</summary>
+        public async Task<int> StartVerifyLicense(string code)
         {
-            return Task.FromException<int>(new NotImplementedException("Licence: issue 9."));
+            var status = await LicenseRequest(false, code);
+            return status < 0 ? -1 : status == 200 ? 1 : 0;
         }
 
+        /// <summary>The licence server's HTTP status for the signed-in account (-1 no answer).</summary>
         public Task<int> GetLicensePackage(string code)
         {
-            return Task.FromException<int>(new NotImplementedException("Licence: issue 9."));
+            return LicenseRequest(true, code);
+        }
+
+        private async Task<int> LicenseRequest(bool withAccount, string code)
+        {
+            var url = LicenseApi + (withAccount ? "package" : "verify") + "?code=" + WebUtility.UrlEncode(code) + "&machinecode=" + GetMachineCode();
+            try
+            {
+                var request = new HttpRequestMessage(withAccount ? HttpMethod.Get : HttpMethod.Post, url);
+                if (withAccount)
+                {
+                    request.Headers.TryAddWithoutValidation("Authorization", GenerateAuthorizationHead(url));
+                }
+                using (var response = await LicenseClient.SendAsync(request))
+                {
+                    if (response.StatusCode == HttpStatusCode.OK)
+                    {
+                        _proVersion = true;
+                        ApplicationData.Current.LocalSettings.Values["MAIN_Licensed"] = "True";
+                        ApplicationData.Current.LocalSettings.Values["MAIN_SerialCode"] = code;
+                    }
+                    return (int)response.StatusCode;
+                }
+            }
+            catch (Exception)
+            {
+                return -1;
+            }
         }
     }
 }
