@@ -86,12 +86,28 @@ namespace libdict
 
         public void SetDefaultCategoryId(long categoryId)
         {
-            throw new NotImplementedException("Word books: issue 4.");
+            lock (_sync)
+            {
+                _user.DefaultCategory = categoryId;
+                SaveUserData();
+            }
         }
 
+        /// <summary>
+        /// Deletes the word book; its words stay on the study list.
+        /// </summary>
         public void RemoveStudyCategoryItem(long categoryId)
         {
-            throw new NotImplementedException("Word books: issue 4.");
+            lock (_sync)
+            {
+                _user.Categories.RemoveAll(c => c.Id == categoryId);
+                _user.Words.ForEach(w => w.Categories.Remove(categoryId));
+                if (_user.DefaultCategory == categoryId)
+                {
+                    _user.DefaultCategory = 0;
+                }
+                SaveUserData();
+            }
         }
 
         /// <summary>
@@ -120,22 +136,59 @@ namespace libdict
 
         public void AddAnnoNote(EuDBIndex dbIndex, string note)
         {
-            throw new NotImplementedException("Notes: issue 4.");
+            lock (_sync)
+            {
+                var record = _user.FindWord(dbIndex);
+                if (record == null)
+                {
+                    record = new EuWordRecord { Dic = dbIndex.DicId, Word = dbIndex.Word };
+                    _user.Words.Add(record);
+                }
+                SetNote(record, note);
+                SaveUserData();
+            }
         }
 
         public void DeleteAnnoNote(EuDBIndex dbIndex)
         {
-            throw new NotImplementedException("Notes: issue 4.");
+            lock (_sync)
+            {
+                var record = _user.FindWord(dbIndex);
+                if (record != null)
+                {
+                    SetNote(record, null);
+                    SaveUserData();
+                }
+            }
         }
 
+        /// <summary>
+        /// Takes the words of the word book (all with -1) off the study list.
+        /// </summary>
         public void ClearStudyList(long categoryId)
         {
-            throw new NotImplementedException("Study words: issue 4.");
+            lock (_sync)
+            {
+                foreach (var record in _user.Words.Where(w => w.Rating > 0 && (categoryId == StudyAllId || w.Categories.Contains(categoryId))))
+                {
+                    record.Rating = 0;
+                    record.RatingTime = DateTime.UtcNow;
+                    record.Categories.Clear();
+                }
+                SaveUserData();
+            }
         }
 
         public void ClearAnnoList()
         {
-            throw new NotImplementedException("Notes: issue 4.");
+            lock (_sync)
+            {
+                foreach (var record in _user.Words.Where(w => !string.IsNullOrEmpty(w.Note)))
+                {
+                    SetNote(record, null);
+                }
+                SaveUserData();
+            }
         }
 
         /// <summary>
@@ -144,7 +197,64 @@ namespace libdict
         /// </summary>
         public void GetStudySections(int listType, int sortType, long categoryId, List<string> sections, List<IList<EuCustomizeListItem>> lists)
         {
-            throw new NotImplementedException("Study lists: issue 4.");
+            lock (_sync)
+            {
+                IEnumerable<KeyValuePair<DateTime, EuCustomizeListItem>> items;
+                if (listType == 1)
+                {
+                    items = _user.History.Select(h => Listed(h.ToIndex(), _user.FindWord(h.ToIndex()), h.Time));
+                }
+                else
+                {
+                    items = _user.Words.Where(w => listType == 2
+                            ? !string.IsNullOrEmpty(w.Note)
+                            : w.Rating > 0 && (categoryId == StudyAllId || w.Categories.Contains(categoryId)))
+                        .Select(w => Listed(new EuDBIndex { DicId = w.Dic, Word = w.Word }, w, listType == 2 ? w.NoteTime : w.RatingTime));
+                }
+                var sorted = sortType == 1
+                    ? items.OrderByDescending(i => i.Value.Rating).ThenBy(i => i.Value.DbIdx.Word, StringComparer.OrdinalIgnoreCase)
+                    : sortType == 2
+                        ? items.OrderBy(i => i.Value.DbIdx.Word, StringComparer.OrdinalIgnoreCase)
+                        : items.OrderByDescending(i => i.Key);
+                foreach (var group in sorted.GroupBy(i => SectionName(sortType, i)))
+                {
+                    sections.Add(group.Key);
+                    lists.Add(group.Select(i => i.Value).ToList());
+                }
+            }
+        }
+
+        private static KeyValuePair<DateTime, EuCustomizeListItem> Listed(EuDBIndex dbIndex, EuWordRecord record, DateTime time)
+        {
+            return new KeyValuePair<DateTime, EuCustomizeListItem>(time, new EuCustomizeListItem
+            {
+                DbIdx = dbIndex,
+                Rating = record != null ? record.Rating : 0,
+                Note = record != null && record.Note != null ? record.Note : string.Empty
+            });
+        }
+
+        /// <summary>
+        /// The group of an item: its day (by time), its stars, or its first letter (# for others).
+        /// </summary>
+        private static string SectionName(int sortType, KeyValuePair<DateTime, EuCustomizeListItem> item)
+        {
+            switch (sortType)
+            {
+                case 1:
+                    return item.Value.Rating > 0 ? new string('\u2605', item.Value.Rating) : "\u2606";
+                case 2:
+                    var first = string.IsNullOrEmpty(item.Value.DbIdx.Word) ? ' ' : char.ToUpperInvariant(item.Value.DbIdx.Word[0]);
+                    return char.IsLetter(first) ? first.ToString() : "#";
+                default:
+                    return item.Key.ToLocalTime().ToString("yyyy-MM-dd");
+            }
+        }
+
+        private static void SetNote(EuWordRecord record, string note)
+        {
+            record.Note = note;
+            record.NoteTime = DateTime.UtcNow;
         }
 
         #endregion

@@ -102,7 +102,7 @@ namespace Quavefen
                 WordBox.Focus(FocusState.Programmatic);
                 WordBox.SelectAll();
             }
-            else if (MainPivot.SelectedIndex == 1)
+            if (MainPivot.SelectedIndex == 1)
             {
                 // Clear the flag before the refresh so that a later navigation does not rebuild
                 // the list a second time.
@@ -481,6 +481,7 @@ namespace Quavefen
                                                             {"studyCategory_id", model.EuCategory.Catid},
                                                             {"studyCategory_title", model.ItemName}
                                                         };
+                Pages.StudyListPage.NeedReload = true;
                 await Dispatcher.RunAsync(Windows.UI.Core.CoreDispatcherPriority.Normal,
                     () => { App.StartPageAction(this, typeof(Pages.StudyListPage), data); });
             });

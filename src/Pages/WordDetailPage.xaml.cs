@@ -827,13 +827,13 @@ namespace Quavefen.Pages
                     }
                     continue;
                 }
-                if (needSkipFlag && tempItem != null) //已知上一项
+                if (needSkipFlag) //已知上一项
                 {
                     break;
                 }
-                if (needSkipFlag && wordBookList.Any())
-                { //还没有item，又允许了跳跃
-                    tempItem = ((StudyGroupItemModel)wordBookList[0]).Customize;
+                if (wordBookList.Any())
+                { //前一组的最后一项
+                    tempItem = ((StudyGroupItemModel)wordBookList.Last()).Customize;
                 }
             }
 
@@ -842,7 +842,7 @@ namespace Quavefen.Pages
                 var lastList = safeList.Last();
                 if (lastList.Any())
                 {
-                    tempItem = ((StudyGroupItemModel)lastList[0]).Customize;
+                    tempItem = ((StudyGroupItemModel)lastList.Last()).Customize;
                 }
             }
 
@@ -850,6 +850,7 @@ namespace Quavefen.Pages
             {
                 var dbIndex = tempItem.DbIdx;
                 _currentEuDbIndex = dbIndex;
+                _groupKey = GroupKeyOf(safeList, tempItem);
             }
         }
 
@@ -910,6 +911,12 @@ namespace Quavefen.Pages
             }
             var dbIndex = tempItem.DbIdx;
             _currentEuDbIndex = dbIndex;
+            _groupKey = GroupKeyOf(safeList, tempItem);
+        }
+
+        private static string GroupKeyOf(IList<StudyWordGroup<StudyGroupItemModel>> groups, EuCustomizeListItem item)
+        {
+            return (string)groups.First(g => g.Cast<StudyGroupItemModel>().Any(i => i.Customize == item)).Key;
         }
 
         private ObservableCollection<SearchItemViewModel> FindNextWordList()
