@@ -4,6 +4,7 @@ using System.IO;
 using System.Linq;
 using System.Text;
 using System.Text.Json;
+using System.Text.Json.Nodes;
 using System.Text.Json.Serialization;
 
 namespace libdict
@@ -36,6 +37,12 @@ namespace libdict
 
         [JsonPropertyName("dicts")]
         public List<EuDictRecord> Dicts { get; set; } = new List<EuDictRecord>();
+
+        /// <summary>
+        /// The account's lists as the last sync left them: per list ("ratings", "books", "notes") the items by key.
+        /// </summary>
+        [JsonPropertyName("synced")]
+        public JsonObject Synced { get; set; }
 
         private static readonly JsonSerializerOptions Options = new JsonSerializerOptions { WriteIndented = true };
 

@@ -66,6 +66,8 @@ namespace Quavefen
             this.InitializeComponent();
             this.NavigationCacheMode = NavigationCacheMode.Enabled;
             this._navigationHelper = new NavigationHelper(this);
+            this.DataContext = App.ViewModel;
+            Pages.SettingPage.LoginEventHandler = Pages.StudyListPage.LoginEventHandler = LoginActionDelegateHandler;
             // The color is copied at construction so it can be restored once the box is cleared.
             _inputColor = new SolidColorBrush(((SolidColorBrush)WordBox.Foreground).Color);
             this.Loaded += MainPageLoaded;
@@ -896,11 +898,6 @@ namespace Quavefen
                                         App.ShowTextToast(isLogin
                                                               ? LocalizedStrings.ToastLoginSuccess
                                                               : LocalizedStrings.ToastRegisterSuccess, false);
-                                        if (_loginCallback != null)
-                                        {
-                                            _loginCallback(true);
-                                        }
-
                                         // When login was not started through
                                         // LoginActionDelegateHandler, the page's own progress bar
                                         // is used.
@@ -911,6 +908,10 @@ namespace Quavefen
                                         _syncProgressBar.Visibility = Visibility.Visible;
                                         //重新登陆不刷新词汇
                                         App.StartSyncWordAction(false, SyncFinishAction);
+                                        if (_loginCallback != null)
+                                        {
+                                            _loginCallback(true);
+                                        }
                                     });
                             return;
                         }
@@ -974,7 +975,7 @@ namespace Quavefen
         {
             var currentBtn = sender as Button;
             if (currentBtn == null) return;
-            // The Tag of the pressed button ("0" or "1") is passed to the OpenID page.
+            // The Tag of the pressed button ("qq" or "sina") is passed to the OpenID page.
             object tagValue = currentBtn.Tag;
 
             App.BackFromBottomButton = false;
