@@ -1,4 +1,3 @@
-using System.Diagnostics;
 using System.Text.RegularExpressions;
 
 namespace Quavefen.Tests;
@@ -113,14 +112,13 @@ public class AccountTests
         Assert.Contains("page: SettingPage", phone.WaitFor("toast: Sync finished."));
     }
 
-    /// <summary>The first session runs 20 minutes in the past (the clock shifted for its process only).</summary>
+    /// <summary>The phone's stored last sync time is set back 20 minutes between two runs.</summary>
     [Fact]
     public void SyncsByItselfWhenTheLastSyncIsOlderThanTenMinutes()
     {
         var name = NewName();
-        var past = new Dictionary<string, string>(ServiceStandIn.Env) { ["LD_PRELOAD"] = ClockShift(), ["CLOCK_SHIFT"] = "1200" };
         string dir, before;
-        using (var phone = new PhoneSession(env: past))
+        using (var phone = new PhoneSession())
         {
             dir = phone.DataDir;
             SignInFromWordBooks(phone, name, register: true);
@@ -128,6 +126,9 @@ public class AccountTests
             Star(phone, "go");
             phone.End();
         }
+        var settings = Path.Combine(dir, "settings.json");
+        var past = DateTime.Now.AddMinutes(-20).ToFileTime().ToString();
+        File.WriteAllText(settings, Regex.Replace(File.ReadAllText(settings), @"(""last_sync_time"":\[""Int64"","")\d+", "${1}" + past));
         using (var later = new PhoneSession(dir))
         {
             var after = before;
@@ -198,26 +199,5 @@ public class AccountTests
         }
         phone.Do("back");
         Assert.Contains("All study words | 1", WordBooks(phone));
-    }
-
-    private static string ClockShift()
-    {
-        var dir = Directory.CreateTempSubdirectory("clock-shift-").FullName;
-        File.WriteAllText(Path.Combine(dir, "shift.c"), """
-            #define _GNU_SOURCE
-            #include <dlfcn.h>
-            #include <stdlib.h>
-            #include <time.h>
-            int clock_gettime(clockid_t c, struct timespec *t) {
-                static int (*real)(clockid_t, struct timespec *);
-                if (!real) real = dlsym(RTLD_NEXT, "clock_gettime");
-                int r = real(c, t);
-                if (c == CLOCK_REALTIME) t->tv_sec -= atol(getenv("CLOCK_SHIFT"));
-                return r;
-            }
-            """);
-        var so = Path.Combine(dir, "shift.so");
-        Process.Start("gcc", new[] { "-shared", "-fPIC", "-o", so, Path.Combine(dir, "shift.c"), "-ldl" }).WaitForExit();
-        return so;
     }
 }
