@@ -9,6 +9,8 @@
  *   "type":     1,                      optional, the kind of dictionary (QuaveFenInfo.DicType)
  *   "version":  1,                      optional
  *   "info":     "line one@line two",    optional description, '@' is a line break
+ *   "online":   true,                   optional: an online dictionary, no entries; its explanation of a word
+ *   "online_url": "http://...&word=",    is fetched from online_url with the URL-escaped word appended
  *   "entries": [                        one per headword
  *     { "word": "go",
  *       "phonetic": "ɡəʊ",              optional
@@ -25,7 +27,7 @@
  *
  * In a line, [[word]] is a cross reference to another entry. Headwords are unique within a file.
  * The main dictionary is Data/main.eudb in the app folder; downloaded and imported dictionaries
- * are <id>.eudb files in the local folder.
+ * are .eudb files in the local folder or a folder in it (downloads as <id>.eudb).
  */
 using System;
 using System.Collections.Generic;
@@ -76,6 +78,11 @@ namespace libdict
 
         public DateTime FileTime { get; private set; }
 
+        /// <summary>
+        /// Where an online dictionary's explanations are asked for (the word is appended); null for others.
+        /// </summary>
+        public string OnlineUrl { get; private set; }
+
         public static EuDictionary Load(string path)
         {
             var dict = new EuDictionary();
@@ -101,11 +108,12 @@ namespace libdict
                 Version = (uint)Int(root, "version", 1),
                 DicType = Int(root, "type", 1),
                 DicPath = FilePath,
-                IsOnlineDict = false,
                 Visible = true
             };
 
             JsonElement list;
+            Info.IsOnlineDict = root.TryGetProperty("online", out list) && list.ValueKind == JsonValueKind.True;
+            OnlineUrl = Info.IsOnlineDict ? Str(root, "online_url") : null;
             if (root.TryGetProperty("entries", out list))
             {
                 foreach (var e in list.EnumerateArray())

@@ -2,7 +2,10 @@ using System;
 using System.Collections.Generic;
 using System.IO;
 using System.Linq;
+using System.Net;
+using System.Net.Http;
 using System.Text;
+using System.Text.Json;
 using System.Threading.Tasks;
 using Windows.Foundation;
 using Windows.Storage;
@@ -12,6 +15,9 @@ namespace libdict
     public partial class EuLibs
     {
         #region Installed dictionaries (issue 7)
+
+        private const int PageLoadMs = 500;
+        private static readonly HttpClient OnlineHttp = new HttpClient();
 
         /// <summary>
         /// The installed dictionaries in lookup order: for explanations, for the tap popup, and
@@ -82,9 +88,23 @@ namespace libdict
             }
         }
 
+        /// <summary>
+        /// Adds the dictionaries of a picked folder where they are. The engine reads dictionaries only in
+        /// the local folder and the folders in it, so a folder elsewhere answers false and the page
+        /// offers to copy its files in.
+        /// </summary>
         public Task<bool> ScanDictFolder(StorageFolder folder)
         {
-            return Task.FromException<bool>(new NotImplementedException("Importing dictionaries: issue 7."));
+            lock (_sync)
+            {
+                var dir = Path.GetFullPath(folder.Path) + Path.DirectorySeparatorChar;
+                if (!dir.StartsWith(Path.GetFullPath(_localDir) + Path.DirectorySeparatorChar, StringComparison.Ordinal))
+                {
+                    return Task.FromResult(false);
+                }
+                RefreshLocalDictionaries();
+                return Task.FromResult(_dicts.Any(d => d.FilePath.StartsWith(dir, StringComparison.Ordinal)));
+            }
         }
 
         /// <summary>
@@ -97,6 +117,46 @@ namespace libdict
                 var main = _dicts.FirstOrDefault(d => d.Info.DicId == MainDicId);
                 return main == null ? string.Empty : main.Info.Version.ToString();
             }
+        }
+
+        /// <summary>
+        /// A place on an entry page for each visible online dictionary, filled through
+        /// onlineDictLoadFinishHandler when the service answers.
+        /// </summary>
+        private void AddOnlineSections(EuExplainPage page, string word, List<QuaveFenExplainSection> sections)
+        {
+            foreach (var dict in VisibleDicts().Where(d => d.OnlineUrl != null))
+            {
+                var divid = "online_" + dict.Info.DicId;
+                page.BeginDict("dict_" + dict.Info.DicId, dict.Info.Name);
+                page.Paragraph("<span id=\"" + divid + "\">Loading\u2026</span>");
+                page.EndDict();
+                sections.Add(new QuaveFenExplainSection { Name = dict.Info.Name, Divid = divid, Libid = dict.Info.DicId });
+                LoadOnline(dict.OnlineUrl + Uri.EscapeDataString(word), divid);
+            }
+        }
+
+        private async void LoadOnline(string url, string divid)
+        {
+            // The answer goes into the page by its script, so it is handed on once the page has had time to load.
+            var shown = Task.Delay(PageLoadMs);
+            var data = new EuOnlineDicData { Divid = divid };
+            try
+            {
+                using (var response = await OnlineHttp.GetAsync(url).ConfigureAwait(false))
+                {
+                    data.Html = response.StatusCode == HttpStatusCode.NotFound ? "No entry."
+                        : EuExplainPage.Html(JsonDocument.Parse(await response.EnsureSuccessStatusCode().Content.ReadAsStringAsync().ConfigureAwait(false))
+                            .RootElement.GetProperty("exp").GetString());
+                    data.Success = true;
+                }
+            }
+            catch (Exception)
+            {
+                // Success stays false: the page keeps its place as it is.
+            }
+            await shown.ConfigureAwait(false);
+            onlineDictLoadFinishHandler?.Invoke(data);
         }
 
         #endregion

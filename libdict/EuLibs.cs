@@ -44,9 +44,7 @@ namespace libdict
         /// <summary>
         /// Raised with an online dictionary's answer for the page being shown.
         /// </summary>
-#pragma warning disable 0067 // no online dictionary can be installed yet, so nothing raises it
         public event OnlineDictLoadFinishEventHandler onlineDictLoadFinishHandler;
-#pragma warning restore 0067
 
         #region Start and save
 
@@ -445,6 +443,7 @@ namespace libdict
                 }
                 page.EndDict();
             }
+            AddOnlineSections(page, headword, sections);
 
             if (cgDict != null)
             {
@@ -737,7 +736,7 @@ namespace libdict
         }
 
         /// <summary>
-        /// Loads the *.eudb files of the local folder that are new or changed (downloads finish
+        /// Loads the *.eudb files of the local folder (and its folders) that are new or changed (downloads finish
         /// there), drops those whose file is gone, and puts the dictionaries in the user's order.
         /// </summary>
         private void RefreshLocalDictionaries()
@@ -749,7 +748,7 @@ namespace libdict
             string[] files;
             try
             {
-                files = Directory.Exists(_localDir) ? Directory.GetFiles(_localDir, "*" + DictExtension) : new string[0];
+                files = Directory.Exists(_localDir) ? Directory.GetFiles(_localDir, "*" + DictExtension, SearchOption.AllDirectories) : new string[0];
             }
             catch (IOException)
             {

@@ -274,7 +274,7 @@ namespace PhoneHost
 
             // Commands on an element of the screen.
             if (verb != "type" && verb != "key" && verb != "tap" && verb != "toggle" && verb != "choose"
-                && verb != "click" && verb != "hold" && verb != "navigate" && verb != "notify")
+                && verb != "click" && verb != "hold" && verb != "drag" && verb != "navigate" && verb != "notify")
                 return Fail("unknown command: " + verb);
             if (first.Length == 0) return Fail(verb + ": which element?");
             var element = Screen.Look().Find(first);
@@ -329,6 +329,19 @@ namespace PhoneHost
                     if (container == null) return Fail(first + " has no item " + tail);
                     var content = (container as ContentControl)?.ContentTemplateRoot ?? container;
                     Run(() => HostScreen.Hold(content));
+                    break;
+                case "drag":
+                    var (from, to) = Split(tail);
+                    if (!(element is ListViewBase reordered) || reordered.ReorderMode != ListViewReorderMode.Enabled || !(reordered.ItemsSource is System.Collections.IList source))
+                        return Fail(first + " is not a list in reorder mode");
+                    if (!int.TryParse(from, out var at) || !int.TryParse(to, out index) || at < 0 || index < 0 || at >= source.Count || index >= source.Count)
+                        return Fail("drag <list> <from> <to>");
+                    Run(() =>
+                    {
+                        var item = source[at];
+                        source.RemoveAt(at);
+                        source.Insert(index, item);
+                    });
                     break;
                 case "navigate":
                     if (!(element is WebView web)) return Fail(first + " is not a web view");

@@ -258,6 +258,8 @@ namespace PhoneHost
                 if (line.Length > 0) Line(indent + 1, "| " + line);
             foreach (var link in page.Links)
                 Line(indent + 1, "link: " + Quote(link.Key) + " -> " + link.Value);
+            foreach (var call in page.ScriptCalls)
+                Line(indent + 1, "script: " + call);
         }
 
         /// <summary>What an element shows as text: its TextBlocks' texts (joined by " | "), else its icons.</summary>
