@@ -760,6 +760,7 @@ namespace Quavefen
 
         void AppBar_ReviewBookSelected_Click(object sender, RoutedEventArgs e)
         {
+            Pages.Review.ReviewBookSelectPage.SelectBookDelegateHandler = SelectBookDelegateHandler;
             App.StartPageAction(this, typeof(Pages.Review.ReviewBookSelectPage), null);
         }
 

@@ -16,9 +16,10 @@ public class TranslateSpeakTests
         return phone;
     }
 
-    private static PhoneSession WordPage(string dataDir = null)
+    private static PhoneSession WordPage(params string[] first)
     {
-        var phone = new PhoneSession(dataDir);
+        var phone = new PhoneSession();
+        foreach (var command in first) phone.Do(command);
         phone.Do("type WordBox go");
         phone.Do("click SearchListView 0");
         return phone;
@@ -89,9 +90,7 @@ public class TranslateSpeakTests
     [Fact]
     public void AutoSpeakWordSpeaksTheWordWhenItsPageOpens()
     {
-        var dir = Directory.CreateTempSubdirectory("quavefen-test-").FullName;
-        File.WriteAllText(Path.Combine(dir, "settings.json"), "{\"AutoSpeakWordKey\":[\"Boolean\",\"True\"]}");
-        using var phone = WordPage(dir);
+        using var phone = WordPage("tap AppBarButton#1", "choose MainPivot 1", "toggle ToggleSwitch#1", "back");
         Assert.Contains(Media, phone.WaitFor(Media));
     }
 

@@ -48,7 +48,7 @@ namespace Quavefen.Pages.Review
 
         private void ExamWebView_OnNavigationCompleted(WebView sender, WebViewNavigationCompletedEventArgs args)
         {
-            
+            RunJsAction("init");
         }
     }
 }

@@ -29,6 +29,7 @@ namespace Windows.UI.Xaml.Controls
             {
                 if (_isOn == value) return;
                 _isOn = value;
+                Data.BindingExpression.UpdateSource(this, nameof(IsOn), value);
                 Toggled?.Invoke(this, new RoutedEventArgs { OriginalSource = this });
             }
         }

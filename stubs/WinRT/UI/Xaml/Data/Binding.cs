@@ -14,9 +14,11 @@ namespace Windows.UI.Xaml.Data
         object ConvertBack(object value, Type targetType, object parameter, string language);
     }
 
-    // {Binding Path, Source=..., Converter=...}: one way, from Source (a CollectionViewSource gives its View) or the DataContext.
+    // {Binding Path, Source=..., Converter=..., Mode=TwoWay}: from Source (a CollectionViewSource gives its View) or the DataContext;
+    // TwoWay also writes the target's changes back.
     internal sealed class Binding
     {
+        internal bool TwoWay;
         internal string Path;
         internal object Source;
         internal IValueConverter Converter;
@@ -32,6 +34,7 @@ namespace Windows.UI.Xaml.Data
         private readonly List<Action> _unsubscribe = new List<Action>();
         private CollectionViewSource _cvs;
         private bool _detached;
+        private bool _refreshing;
 
         private BindingExpression(DependencyObject target, PropertyInfo property, Binding binding)
         {
@@ -97,8 +100,24 @@ namespace Windows.UI.Xaml.Data
             object value;
             try { value = ConvertTo(current, _property.PropertyType); }
             catch (Exception) { return; }
+            _refreshing = true;
             try { _property.SetValue(_target, value); }
             catch (Exception e) when (e is ArgumentException || e is InvalidCastException || e.InnerException is ArgumentException) { }
+            finally { _refreshing = false; }
+        }
+
+        // Mode=TwoWay: the target's new value goes to the last step of the path.
+        internal static void UpdateSource(DependencyObject target, string property, object value)
+        {
+            foreach (var b in target.Bindings?.ToArray() ?? Array.Empty<BindingExpression>())
+            {
+                if (!b._binding.TwoWay || b._refreshing || b._property.Name != property) continue;
+                var steps = (b._binding.Path ?? "").Split('.', StringSplitOptions.RemoveEmptyEntries | StringSplitOptions.TrimEntries);
+                var current = b.Root();
+                for (var i = 0; i < steps.Length - 1 && current != null; i++) current = XamlLoader.FindProperty(current.GetType(), steps[i])?.GetValue(current);
+                var p = current == null || steps.Length == 0 ? null : XamlLoader.FindProperty(current.GetType(), steps[^1]);
+                p?.SetValue(current, ConvertTo(value, p.PropertyType));
+            }
         }
 
         internal static object ConvertTo(object value, Type type)

@@ -261,6 +261,7 @@ namespace Windows.UI.Xaml.Markup
                         else if (arg.Substring(0, eq).Trim() == "Source") binding.Source = Evaluate(arg.Substring(eq + 1));
                         else if (arg.Substring(0, eq).Trim() == "Converter") binding.Converter = (Data.IValueConverter)Evaluate(arg.Substring(eq + 1));
                         else if (arg.Substring(0, eq).Trim() == "ConverterParameter") binding.ConverterParameter = Evaluate(arg.Substring(eq + 1));
+                        else if (arg.Substring(0, eq).Trim() == "Mode") binding.TwoWay = arg.Substring(eq + 1).Trim() == "TwoWay";
                         else throw Fail("unknown Binding property " + arg);
                     }
                     return binding;
