@@ -3,8 +3,6 @@ using System.Collections.Generic;
 using System.IO;
 using System.Linq;
 using System.Net;
-using System.Net.Http;
-using System.Text;
 using System.Text.Json;
 using System.Threading.Tasks;
 using Windows.Foundation;
@@ -14,10 +12,9 @@ namespace libdict
 {
     public partial class EuLibs
     {
-        #region Installed dictionaries (issue 7)
+        #region Installed dictionaries
 
         private const int PageLoadMs = 500;
-        private static readonly HttpClient OnlineHttp = new HttpClient();
 
         /// <summary>
         /// The installed dictionaries in lookup order: for explanations, for the tap popup, and
@@ -143,7 +140,7 @@ namespace libdict
             var data = new EuOnlineDicData { Divid = divid };
             try
             {
-                using (var response = await OnlineHttp.GetAsync(url).ConfigureAwait(false))
+                using (var response = await Http.GetAsync(url).ConfigureAwait(false))
                 {
                     data.Html = response.StatusCode == HttpStatusCode.NotFound ? "No entry."
                         : EuExplainPage.Html(JsonDocument.Parse(await response.EnsureSuccessStatusCode().Content.ReadAsStringAsync().ConfigureAwait(false))

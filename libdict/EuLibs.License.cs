@@ -10,8 +10,6 @@ namespace libdict
 {
     public partial class EuLibs
     {
-        private const string LicenseApi = "http://api.dictservice.example/api/v2/license/";
-        private static readonly HttpClient LicenseClient = new HttpClient();
 
         // Set only when the licence server accepts, for this run; nothing stored sets it.
         private bool _proVersion;
@@ -41,7 +39,7 @@ namespace libdict
 
         private async Task<int> LicenseRequest(bool withAccount, string code)
         {
-            var url = LicenseApi + (withAccount ? "package" : "verify") + "?code=" + WebUtility.UrlEncode(code) + "&machinecode=" + GetMachineCode();
+            var url = ApiBase + "license/" + (withAccount ? "package" : "verify") + "?code=" + WebUtility.UrlEncode(code) + "&machinecode=" + GetMachineCode();
             try
             {
                 var request = new HttpRequestMessage(withAccount ? HttpMethod.Get : HttpMethod.Post, url);
@@ -49,7 +47,7 @@ namespace libdict
                 {
                     request.Headers.TryAddWithoutValidation("Authorization", GenerateAuthorizationHead(url));
                 }
-                using (var response = await LicenseClient.SendAsync(request))
+                using (var response = await Http.SendAsync(request))
                 {
                     if (response.StatusCode == HttpStatusCode.OK)
                     {

@@ -1,26 +1,18 @@
 using System;
-using System.Collections.Generic;
 using System.IO;
 using System.Linq;
-using System.Net.Http;
-using System.Text;
 using System.Text.Json;
 using System.Threading.Tasks;
-using Windows.Foundation;
-using Windows.Storage;
 
 namespace libdict
 {
     public partial class EuLibs
     {
-        #region Translation, speech and sounds (issue 6)
-
-        private const string SpeechApi = "http://api.dictservice.example/api/v2/";
-        private static readonly HttpClient SpeechHttp = new HttpClient();
+        #region Translation, speech and sounds
 
         public async Task<EuTranslationResult> GetTranslation(string text, string fromLang, string toLang, string tag)
         {
-            var json = await SpeechHttp.GetStringAsync(SpeechApi + "translate?text=" + Uri.EscapeDataString(text)
+            var json = await Http.GetStringAsync(ApiBase + "translate?text=" + Uri.EscapeDataString(text)
                 + "&from=" + Uri.EscapeDataString(fromLang) + "&to=" + Uri.EscapeDataString(toLang));
             using (var doc = JsonDocument.Parse(json))
             {
@@ -33,12 +25,12 @@ namespace libdict
         /// </summary>
         public Task<bool> SpeakLine(string line, int libId, string toFileName)
         {
-            return DownloadToTemp(SpeechApi + "speak?text=" + Uri.EscapeDataString(line) + "&voice=" + libId, toFileName);
+            return DownloadToTemp(ApiBase + "speak?text=" + Uri.EscapeDataString(line) + "&voice=" + libId, toFileName);
         }
 
         private async Task<bool> DownloadToTemp(string url, string fileName)
         {
-            var data = await SpeechHttp.GetByteArrayAsync(url);
+            var data = await Http.GetByteArrayAsync(url);
             Directory.CreateDirectory(_tempDir);
             File.WriteAllBytes(Path.Combine(_tempDir, fileName), data);
             return true;

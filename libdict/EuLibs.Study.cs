@@ -1,17 +1,12 @@
 using System;
 using System.Collections.Generic;
-using System.IO;
 using System.Linq;
-using System.Text;
-using System.Threading.Tasks;
-using Windows.Foundation;
-using Windows.Storage;
 
 namespace libdict
 {
     public partial class EuLibs
     {
-        #region Study words, notes and word books (issue 4 writes them)
+        #region Study words, notes and word books
 
         /// <summary>
         /// How many words a list holds: 0 the study words (of a word book, or all with -1),

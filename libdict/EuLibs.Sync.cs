@@ -13,9 +13,8 @@ namespace libdict
 {
     public partial class EuLibs
     {
-        #region Sync and account (issue 5)
+        #region Sync and account
 
-        private const string SyncUrl = "http://api.dictservice.example/api/v2/sync";
         private const string TokenSettingKey = "token";
         private static readonly string[] SyncLists = { "ratings", "books", "notes" };
 
@@ -63,15 +62,14 @@ namespace libdict
             }
             try
             {
-                using (var client = new HttpClient())
-                using (var request = new HttpRequestMessage(HttpMethod.Post, SyncUrl) { Content = new StringContent(body, Encoding.UTF8, "application/json") })
+                using (var request = new HttpRequestMessage(HttpMethod.Post, ApiBase + "sync") { Content = new StringContent(body, Encoding.UTF8, "application/json") })
                 {
-                    var auth = GenerateAuthorizationHead(SyncUrl);
+                    var auth = GenerateAuthorizationHead(ApiBase + "sync");
                     if (auth != null)
                     {
                         request.Headers.TryAddWithoutValidation("Authorization", auth);
                     }
-                    var response = await client.SendAsync(request);
+                    var response = await Http.SendAsync(request);
                     if (response.StatusCode == HttpStatusCode.OK)
                     {
                         var answer = JsonNode.Parse(await response.Content.ReadAsStringAsync()).AsObject();

@@ -30,6 +30,8 @@ namespace libdict
         private const int CompactLength = 120;
         private const int KeptPages = 8;
 
+        private const string ApiBase = "http://api.dictservice.example/api/v2/";
+        private static readonly System.Net.Http.HttpClient Http = new System.Net.Http.HttpClient();
         private readonly object _sync = new object();
         private readonly List<EuDictionary> _dicts = new List<EuDictionary>();
         private readonly Dictionary<string, DateTime> _badFiles = new Dictionary<string, DateTime>(StringComparer.Ordinal);
