@@ -55,15 +55,5 @@ namespace libdict
         {
             return Word ?? string.Empty;
         }
-
-        internal EuDBIndex CopyTo(EuDBIndex target)
-        {
-            target.DicId = DicId;
-            target.Word = Word;
-            target.RecordType = RecordType;
-            target.Tag = Tag;
-            target.ScrollPosY = ScrollPosY;
-            return target;
-        }
     }
 }

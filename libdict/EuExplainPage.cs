@@ -105,9 +105,9 @@ document.addEventListener('click', function (e) {
             _sb.Append("</span> ").Append(Link("cmd/studyflag0", "Add to word book")).Append("\n</div>\n");
             if (withNote)
             {
-                // The note is stored encoded for HTML (line breaks as <br>), as the page sets it.
+                // The app keeps a note's line breaks as <br> and its spaces as &nbsp;; the rest is text.
                 _sb.Append("<div id=\"notebox\" class=\"tools\">").Append(Link("cmd/doEditNote", "Note")).Append(": <span id=\"note\">")
-                    .Append(note ?? string.Empty).Append("</span></div>\n");
+                    .Append(Html((note ?? string.Empty).Replace("<br>", "\n").Replace("&nbsp;", " ")).Replace("\n", "<br>")).Append("</span></div>\n");
             }
         }
 

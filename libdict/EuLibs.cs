@@ -527,6 +527,7 @@ namespace libdict
             var page = new EuExplainPage(word, _theme);
             page.Head(word, null, null);
             page.Paragraph("No entry for \u201c" + EuExplainPage.Html(word) + "\u201d in the installed dictionaries.");
+            AddOnlineSections(page, word, sections);
             if (cgDict != null)
             {
                 var record = cgDict.FirstCgRecord(word);

@@ -30,6 +30,7 @@ namespace Quavefen
     public sealed partial class MainPage : ICmdHistoryListViewEditCallback, ICmdStduyCategroyMenuCallback, IAddStudyCategoryItemDoneCallback
     {
         private string _lastWord;
+        private bool _isWordBoxKeyDownAttached;
         private readonly NavigationHelper _navigationHelper;
 
         //编辑弹出窗口时需要编辑的词库项
@@ -267,14 +268,14 @@ namespace Quavefen
                 {
                     return;
                 }
-                // The position is read before the item is removed, and the library deletes history
-                // by that position. Reversing these two steps would delete the wrong entry.
+                // The library deletes history by the row's entry, since the list on screen may be
+                // older than its order.
                 var index = tempList.IndexOf(item);
                 if (index < 0)
                 {
                     return;
                 }
-                App.ShareQuavefenLibs().DeleteHistory(index);
+                App.ShareQuavefenLibs().DeleteHistory(item.DbIndex);
                 tempList.Remove(item);
                 await Dispatcher.RunAsync(Windows.UI.Core.CoreDispatcherPriority.Normal, () =>
                 {
@@ -478,7 +479,9 @@ namespace Quavefen
                                                                 "studyCategory_intent_type",
                                                                 model.EuCategory.Catid == -2
                                                                     ? QuavefenConstants.IntentType.StudyCategoryNote
-                                                                    : QuavefenConstants.IntentType.StudyCategoryStudyWord
+                                                                    : model.EuCategory.Catid == -3
+                                                                        ? QuavefenConstants.IntentType.StudyCategoryQueryHistory
+                                                                        : QuavefenConstants.IntentType.StudyCategoryStudyWord
                                                             },
                                                             {"studyCategory_id", model.EuCategory.Catid},
                                                             {"studyCategory_title", model.ItemName}
@@ -778,7 +781,10 @@ namespace Quavefen
                 case 0:
                     SearchListView.Style = Style;
                     // On Enter, the keyboard is hidden and the first result that is not a
-                    // suggestion is opened. A list with only suggestions opens nothing.
+                    // suggestion is opened. A list with only suggestions opens nothing. The handler
+                    // is attached on the first visit only.
+                    if (_isWordBoxKeyDownAttached) break;
+                    _isWordBoxKeyDownAttached = true;
                     WordBox.KeyDown += (s, a) =>
                     {
                         if (a.Key == VirtualKey.Enter)

@@ -92,19 +92,28 @@ public class AccountTests
     [Fact]
     public void SyncFromTheWordBooksTheStudyListAndSettings()
     {
+        var name = NewName();
         using var phone = new PhoneSession();
         phone.Do("choose MainPivot 1");
         phone.Do("click StudyMainListView 2");
         Assert.Contains("dialog:", phone.Do("tap AppBarSync"));
-        SignIn(phone, NewName(), register: true);
+        SignIn(phone, name, register: true);
         phone.WaitFor("toast: Registered.");
         Star(phone, "go");
         phone.Do("choose MainPivot 1");
         phone.Do("tap AppBarSync");
         phone.WaitFor("toast: Sync finished.");
         phone.Do("click StudyMainListView 2");
+        // Another phone adds a word: the study list shows it after its own sync.
+        using (var other = new PhoneSession())
+        {
+            Star(other, "come");
+            SignInFromWordBooks(other, name);
+            other.WaitFor("All study words | 2");
+        }
         phone.Do("tap AppBarSync");
         Assert.Contains("page: StudyListPage", phone.WaitFor("toast: Sync finished."));
+        Assert.Contains("] come", phone.WaitFor("] come"));
         phone.Do("back");
         phone.Do("tap AppBarButton#1");
         phone.Do("choose MainPivot 2");
@@ -139,9 +148,6 @@ public class AccountTests
             again.Do("wait 1000");
             Assert.Equal(after, LastSync(WordBooks(again)));
         }
-        using var other = new PhoneSession();
-        SignInFromWordBooks(other, name);
-        Assert.Contains("All study words | 1", other.WaitFor("All study words | 1"));
     }
 
     [Fact]

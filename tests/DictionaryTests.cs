@@ -74,7 +74,10 @@ public class DictionaryTests
         Assert.Contains("DownloadListView (ListView) 0 items", phone.Do("menu 0"));
         Assert.False(File.Exists(Path.Combine(phone.DataDir, "LocalState", "102.eudb")));
 
+        // The cancelled dictionary is offered again.
         phone.Do("choose MPivot 0");
+        Assert.Contains("[1] English Idioms", phone.Do("click OnlineDictListView 0"));
+        phone.Do("back");
         phone.Do("click OnlineDictListView 1");
         phone.Do("click CategoryListItemListView 0");
         phone.Do("tap AppBarDownload");
@@ -86,14 +89,23 @@ public class DictionaryTests
     [Fact]
     public void InstalledOnlineDictionaryAnswersFromTheService()
     {
-        var data = Directory.CreateTempSubdirectory("quavefen-test-").FullName;
-        Directory.CreateDirectory(Path.Combine(data, "LocalState"));
-        File.WriteAllText(Path.Combine(data, "LocalState", "201.eudb"), "{\"format\":\"eudb 1\",\"id\":201,\"name\":\"Online Thesaurus\",\"online\":true,"
-            + "\"online_url\":\"http://api.dictservice.example/api/v2/onlinedict?dict_id=201&word=\",\"entries\":[]}");
-        using var phone = new PhoneSession(data);
+        using var phone = new PhoneSession();
+        phone.Do("tap AppBarButton#2");
+        phone.Do("tap DownloadAppBarButton");
+        phone.WaitFor("[2] Online dictionary");
+        phone.Do("click OnlineDictListView 2");
+        phone.Do("click CategoryListItemListView 0");
+        phone.Do("tap AppBarDownload");
+        Assert.Contains("toast: Online Thesaurus has been downloaded.", phone.WaitFor("has been downloaded"));
+        for (var i = 0; i < 4; i++) phone.Do("back");
         phone.Do("type WordBox good");
         Assert.Contains("Online Thesaurus", phone.Do("click SearchListView 1"));
         Assert.Contains("script: SetInnerHTML(\"online_201\", \"Synonyms: fine, excellent", phone.WaitFor("SetInnerHTML"));
+        // A word that only the online dictionary holds is searched online too.
+        phone.Do("back");
+        Assert.Contains("[0] fast | Not found here. Search online", phone.Do("type WordBox fast"));
+        phone.Do("click SearchListView 0");
+        Assert.Contains("script: SetInnerHTML(\"online_201\", \"Synonyms: quick", phone.WaitFor("Synonyms: quick"));
     }
 
     [Fact]

@@ -19,6 +19,9 @@ public class LookupTests
     public void LiveSearchShowsResultsSuggestionsAndHistoryAndEnterOpensFirstResult()
     {
         using var phone = new PhoneSession();
+        // Coming back to the search pivot does not make Enter open the word twice.
+        phone.Do("choose MainPivot 1");
+        phone.Do("choose MainPivot 0");
         var go = phone.Do("type WordBox go");
         Assert.Contains("[0] go | Word forms of go", go);
         Assert.Contains("[1] go | v. to move or travel", go);
@@ -51,6 +54,9 @@ public class LookupTests
         var history = phone.Do("tap AppBarHistory");
         Assert.Contains("[0] good | adj.", history);
         Assert.Contains("[1] come | v.", history);
+        // Opening come moves it up in the stored history, but not on the screen: the delete goes by the row's word.
+        phone.Do("click SearchListView 1");
+        phone.Do("back");
         Assert.Contains("[0] delete", phone.Do("hold SearchListView 0"));
         var left = phone.Do("menu 0");
         Assert.Contains("SearchListView (ListView) 1 item", left);
@@ -79,6 +85,9 @@ public class LookupTests
         Assert.Contains("| goose\n", phone.Do("tap NextWordButton"));
         Assert.Contains("| past tense went", phone.Do("tap NextWordButton"));
         Assert.Contains("| goose\n", phone.Do("tap PrevWordButton"));
+        // The forms view was for the opened page only: the list's entry still opens as the entry.
+        phone.Do("tap NextWordButton");
+        Assert.Contains(GoMeaning, phone.Do("tap NextWordButton"));
     }
 
     [Fact]

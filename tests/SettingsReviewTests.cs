@@ -90,7 +90,7 @@ public class SettingsReviewTests
         Do(phone, "answer Yes", "back", "choose MainPivot 0");
         Assert.Contains("[1] Notes | 0\n  [2] All study words | 1", phone.Do("choose MainPivot 1"));
         Assert.Contains("[1] Notes | 0\n  [2] All study words | 0", Clear(2, "Yes"));
-        Clear(4, "Yes");
+        Assert.Contains("[0] History | 0", Clear(4, "Yes"));
         Assert.Contains("SearchListView (ListView) 0 items", Do(phone, "choose MainPivot 0", "type WordBox x", "tap AppBarHistory"));
     }
 
@@ -129,10 +129,12 @@ public class SettingsReviewTests
     public void ReviewButtonOpensTheExamPage()
     {
         using var phone = new PhoneSession();
-        Do(phone, "type WordBox go", "click SearchListView 1", "tap AppBar_AddStudyFlag", "back", "choose MainPivot 3");
+        Do(phone, "type WordBox go", "click SearchListView 1", "tap AppBar_AddStudyFlag", "back", "type WordBox come", "click SearchListView 1", "tap AppBar_AddStudyFlag", "back", "choose MainPivot 3");
         var screen = phone.Do("tap Button#0");
-        Assert.Contains("ExamWebView (WebView) ms-appx-web:///Html/review/exam.html\n  script: init(\"'n. m", screen);
+        Assert.Matches("ExamWebView \\(WebView\\) ms-appx-web:///Html/review/exam.html\n  script: init\\(\"'v. to move or travel.*____go',0,'0/10'\"\\)", screen);
         Assert.DoesNotContain("error:", screen);
+        phone.Do("back");
+        Assert.Matches("script: init\\(\"'v. to move towards.*____come',0,'0/10'\"\\)", phone.Do("tap Button#0"));
     }
 
     [Fact]

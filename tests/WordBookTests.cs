@@ -48,6 +48,14 @@ public class WordBookTests
         Assert.Contains("[2] All study words | 1", screen);
         Assert.Contains("[3] Verbs | 1 | \u2713", screen);
 
+        // The History row can only be opened, and lists the looked-up words.
+        Assert.EndsWith("menu:\n  [0] open\n", phone.Do("hold StudyMainListView 0"));
+        phone.Do("menu 0");
+        screen = phone.WaitFor("page: StudyListPage");
+        Assert.Contains("CategoryNameText (TextBlock) \"History\"", screen);
+        Assert.Contains("[0] go", screen);
+        phone.Do("back");
+
         Menu(phone, "StudyMainListView 3", 0);
         screen = phone.WaitFor("page: StudyListPage");
         Assert.Contains("CategoryNameText (TextBlock) \"Verbs\"", screen);
@@ -88,10 +96,10 @@ public class WordBookTests
         Assert.Contains("page: WordDetailPage", phone.Do("click CategoryListView 0"));
         phone.Do(Cmd + "studyflag4");
         Assert.Contains("flyout:", phone.Do(Cmd + "doEditNote"));
-        phone.Do("type TextBox#0 to move");
+        phone.Do("type TextBox#0 \"to <b>move</b> & go\"");
         phone.Do("menu 0");
         // The notes command opens the note again.
-        Assert.Contains("TextBox#0 \"to move\"", phone.Do("tap AppBarButton#9"));
+        Assert.Contains("TextBox#0 \"to <b>move</b> & go\"", phone.Do("tap AppBarButton#9"));
         phone.Do("back");
 
         // The popup's star studies the word shown in it.
@@ -100,12 +108,15 @@ public class WordBookTests
         phone.Do("back");
 
         Look(phone, "go", 1);
-        Assert.Contains("Study \u2605 \u2605 \u2605 \u2605 \u2606", phone.WaitFor("Note : to move"));
-        var screen = Pivot(phone);
+        var screen = phone.WaitFor("Note : to <b>move</b> & go");
+        Assert.Contains("Study \u2605 \u2605 \u2605 \u2605 \u2606", screen);
+        // The note is shown as the text it is.
+        Assert.Contains("Note : to <b>move</b> & go", screen);
+        screen = Pivot(phone);
         Assert.Contains("[1] Notes | 1", screen);
         Assert.Contains("[2] All study words | 2", screen);
         Assert.Contains("[3] Verbs | 1", screen);
-        Assert.Contains("[0] go | to move", phone.Do("click StudyMainListView 1"));
+        Assert.Contains("[0] go | to <b>move</b> & go", phone.Do("click StudyMainListView 1"));
 
         // The app bar star takes a studied word off the list and out of its word book.
         phone.Do("back");
@@ -121,6 +132,9 @@ public class WordBookTests
     {
         using var phone = new PhoneSession();
         Look(phone, "go", 1);
+        phone.Do(Cmd + "studyflag3");
+        // After a star link the app bar star takes the word off the study list.
+        Assert.Contains("script: hideStarView()", phone.Do("tap AppBar_AddStudyFlag"));
         phone.Do(Cmd + "studyflag3");
         foreach (var (word, item) in new[] { ("go", 2), ("come", 1) })
         {
@@ -153,6 +167,7 @@ public class WordBookTests
         phone.Do("menu 0");
         Menu(phone, "ListView 0", 0);
         Assert.Contains("Note : hello", phone.WaitFor("Note : hello"));
+        Assert.Matches("html\n  \\| go\n", phone.Do("tap NextWordButton"));
         phone.Do("back");
 
         screen = Menu(phone, "ListView 2", 2);

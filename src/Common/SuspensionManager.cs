@@ -10,7 +10,7 @@ namespace Quavefen.Common
 {
     /// <summary>
     /// Keeps the session state across a termination: the navigation state of the window's frame
-    /// (its pages, their parameters and the back stack) and the SessionState dictionary are written
+    /// (its pages, their parameters and the back stack) and the session state are written
     /// to a file in the local folder when the app suspends, and read back when it is launched again
     /// after the system ended it.
     /// </summary>
@@ -22,16 +22,7 @@ namespace Quavefen.Common
         private static Dictionary<string, object> _sessionState = new Dictionary<string, object>();
 
         /// <summary>
-        /// Values kept for the session. Only values that survive a round trip through JSON
-        /// (strings, numbers, booleans) come back as they were stored.
-        /// </summary>
-        public static Dictionary<string, object> SessionState
-        {
-            get { return _sessionState; }
-        }
-
-        /// <summary>
-        /// Saves the navigation state of the window's frame together with SessionState.
+        /// Saves the navigation state of the window's frame together with the session state.
         /// </summary>
         public static async Task SaveAsync()
         {

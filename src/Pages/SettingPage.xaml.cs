@@ -331,7 +331,7 @@ namespace Quavefen.Pages
                         var cleanHistoryListTask = new Task(async () =>
                         {
                             App.ShareQuavefenLibs().ClearHistoryList();
-                            App.IsNeedReLoadHistoryList = true;
+                            App.IsNeedReLoadHistoryList = App.IsNeedReLoadWordList = true;
                         });
                         cleanHistoryListTask.Start();
                     }

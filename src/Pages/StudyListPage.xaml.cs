@@ -541,11 +541,13 @@ namespace Quavefen.Pages
 
         public void OpenWordDetailCommand(StudyGroupItemModel item)
         {
+            var groups = _currentType == QuavefenConstants.IntentType.StudyCategoryNote ? App.ViewModel.NoteList : App.ViewModel.WordBookList;
+            var group = groups.FirstOrDefault(g => g.Cast<StudyGroupItemModel>().Any(studyWord => Equals(studyWord.Customize.DbIdx, item.Customize.DbIdx)));
             var intentParams = new Dictionary<string, object>
 						        {
                                     { "query_intent_source_type", _currentType == QuavefenConstants.IntentType.StudyCategoryNote?QuavefenConstants.IntentType.WordDetailNoteList:QuavefenConstants.IntentType.WordDetailWordList },
 						            { "query_intent_dbindex", item.Customize.DbIdx },
-						            { "query_intent_groupkey", ""}
+						            { "query_intent_groupkey", group == null ? null : (string)group.Key}
 						        }; //带过去的参数
             PhoneAppUtils.StartPushWordExpDetailPageAction(this, intentParams);
         }
@@ -797,8 +799,9 @@ namespace Quavefen.Pages
             App.StartSyncWordAction(true, () =>
             {
                 App.UpdateLastSyncTimeAction();
-                // After a sync the list reloads in time order, sort 0. This only takes effect when
-                // _lastSortType is not already 0.
+                // After a sync the list reloads in time order, sort 0; the last sort is reset so the
+                // load is not skipped.
+                _lastSortType = -1;
                 LoadListViewDataAction(0);
                 SyncFinishAction();
             });

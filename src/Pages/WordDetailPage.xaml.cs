@@ -451,6 +451,9 @@ namespace Quavefen.Pages
                         {
                             score = Math.Min(score, 5);
                             App.ShareQuavefenLibs().AddStudyRating(_currentEuDbIndex, score);
+                            SetWebViewStudyRate(score, false);
+                            App.ShareQuavefenLibs().GetCustomizeInfo(_currentEuDbIndex, _customizeListItem, true);
+                            RefreshFlagIconStatusAction();
                         }
                         App.IsNeedReLoadWordList = true;
                         App.TrySyncWordListAction();
@@ -692,7 +695,7 @@ namespace Quavefen.Pages
 
             if (Equals(section.Divid, "#whichcg#")) //click to cg
             {
-                _currentEuDbIndex.RecordType = section.Libid;
+                _currentEuDbIndex = new EuDBIndex { DicId = _currentEuDbIndex.DicId, Word = _currentEuDbIndex.Word, RecordType = section.Libid };
                 ReloadPage();
             }
             else

@@ -502,6 +502,7 @@ namespace Quavefen.QuavefenApi
                     return;
                 operation.AttachAsync().Cancel();
                 operation.ResultFile.DeleteAsync();
+                App.RemoveSetting(System.IO.Path.GetFileNameWithoutExtension(operation.ResultFile.Name));
                 ActiveDownloads.Remove(operation);
                 foreach (var item in App.ViewModel.downloadDictList.ToList())
                 {
@@ -524,6 +525,7 @@ namespace Quavefen.QuavefenApi
                 return;
             item.operation.AttachAsync().Cancel();
             item.operation.ResultFile.DeleteAsync();
+            App.RemoveSetting(System.IO.Path.GetFileNameWithoutExtension(item.operation.ResultFile.Name));
             ActiveDownloads.Remove(item.operation);
             App.ViewModel.downloadDictList.Remove(item);
         }

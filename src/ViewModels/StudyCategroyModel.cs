@@ -41,7 +41,7 @@ namespace Quavefen.ViewModels
         }
 
         /// <summary>
-        /// False for a missing category or Catid -1 or -2.
+        /// False for a missing category or Catid -1, -2 or -3.
         /// </summary>
         public bool IsNormalItem
         {
@@ -49,7 +49,8 @@ namespace Quavefen.ViewModels
             {
                 return EuCategory != null &&
                        (EuCategory.Catid != -1) &&
-                       (EuCategory.Catid != -2);
+                       (EuCategory.Catid != -2) &&
+                       (EuCategory.Catid != -3);
             }
         }
 
@@ -64,6 +65,7 @@ namespace Quavefen.ViewModels
                 return EuCategory != null &&
                        (EuCategory.Catid != -1) &&
                        (EuCategory.Catid != -2) &&
+                       (EuCategory.Catid != -3) &&
                        EuCategory.Catid != 0;
             }
         }

@@ -1,5 +1,5 @@
-// The stand-in web service: the product's API on api.dictservice.example (and api.dictionary-portal.example), under /api/v2/.
-// Answers as QuavefenHttpApi parses them; the calls libdict makes are defined here (and in /work/notes/SERVER-API.md).
+// The stand-in web service: the product's API on api.dictservice.example, under /api/v2/.
+// Answers as QuavefenHttpApi parses them; the calls that QuavefenHttpApi and libdict make:
 //   GET  auth/authorize?username=&password=   -> {"username","userid","token","expirein"}; 401 for an unknown name or wrong password
 //   GET  auth/newaccount?username=&password=  -> the same for a new account; 400 not an email / empty password, 409 name taken
 //   POST auth/LoginAccountWithOpenId (form openid_accesstoken, openid_type qq|weibo, openid) -> the same; 401 when the

@@ -30,20 +30,21 @@ namespace Quavefen.Pages.Review
         {
             try
             {
+                // The card is the recite word's short explanation and the word; none when there is
+                // no word to recite.
+                var word = App.ShareQuavefenLibs().GetNextReciteCard();
+                var card = word == null ? "" : App.ShareQuavefenLibs().GetDicCompactExplain(word) + "____" + word.Word;
                 // The script gets one string argument, itself a quoted JavaScript argument list,
-                // so the card text may not contain an unescaped single quote.
+                // so the card's backslashes and single quotes are escaped.
                 await ExamWebView.InvokeScriptAsync("init", new[] { 
-                    "'n. m     1.〈英〉试验， 测试， 测验； 检验， 考验    2.〈动〉贝壳，介壳；甲壳  3.〈植〉种皮；外种皮    常见用法    test de dépistage测试检验  tes ...____test____oolprm____zkason____prxl',0,'0/10'"
+                    "'" + card.Replace("\\", "\\\\").Replace("'", "\\'") + "',0,'0/10'"
                 });
             }
             catch (Exception ex)
             {
-                // A script failure is only logged, and the next recite card is still requested
-                // below.
+                // A script failure is only logged.
                 App.WpLog(ex);
             }
-
-            App.ShareQuavefenLibs().GetNextReciteCard();
         }
 
         private void ExamWebView_OnNavigationCompleted(WebView sender, WebViewNavigationCompletedEventArgs args)

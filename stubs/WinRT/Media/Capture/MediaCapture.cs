@@ -30,9 +30,10 @@ namespace Windows.Media.Capture
 
         public IAsyncAction StopPreviewAsync() => Task.Run(() => Ready()).AsAsyncAction();
 
-        /// <summary>Takes a photo: the camera's next image file, copied into <paramref name="file"/>.</summary>
-        public IAsyncAction CapturePhotoToStorageFileAsync(ImageEncodingProperties type, IStorageFile file) => Task.Run(() =>
+        /// <summary>Takes a photo: the camera's next image file, copied into <paramref name="file"/> after the tenth of a second a phone's camera takes.</summary>
+        public IAsyncAction CapturePhotoToStorageFileAsync(ImageEncodingProperties type, IStorageFile file) => Task.Run(async () =>
         {
+            await Task.Delay(100);
             var photos = Ready();
             File.Copy(photos[(Interlocked.Increment(ref s_next) - 1) % photos.Length], file.Path, true);
         }).AsAsyncAction();
