@@ -17,6 +17,16 @@ public class DictionaryTests
 
     private static string Row(string screen, string name) => Regex.Match(screen, @"\[(\d+)\] " + name).Groups[1].Value;
 
+    /// <summary>On the catalogue: downloads the first dictionary of the category, then goes back to the main page.</summary>
+    private static void DownloadFirst(PhoneSession phone, int category, string name)
+    {
+        phone.Do("click OnlineDictListView " + category);
+        phone.Do("click CategoryListItemListView 0");
+        phone.Do("tap AppBarDownload");
+        Assert.Contains("toast: " + name + " has been downloaded.", phone.WaitFor("has been downloaded"));
+        for (var i = 0; i < 4; i++) phone.Do("back");
+    }
+
     [Fact]
     public void ManagerListsHidesSortsShowsInfoAndDeletes()
     {
@@ -78,11 +88,7 @@ public class DictionaryTests
         phone.Do("choose MPivot 0");
         Assert.Contains("[1] English Idioms", phone.Do("click OnlineDictListView 0"));
         phone.Do("back");
-        phone.Do("click OnlineDictListView 1");
-        phone.Do("click CategoryListItemListView 0");
-        phone.Do("tap AppBarDownload");
-        Assert.Contains("toast: Science Encyclopedia has been downloaded.", phone.WaitFor("has been downloaded"));
-        for (var i = 0; i < 4; i++) phone.Do("back");
+        DownloadFirst(phone, 1, "Science Encyclopedia");
         Assert.Contains("[0] gravity | ", phone.Do("type WordBox gravity"));
     }
 
@@ -93,11 +99,7 @@ public class DictionaryTests
         phone.Do("tap AppBarButton#2");
         phone.Do("tap DownloadAppBarButton");
         phone.WaitFor("[2] Online dictionary");
-        phone.Do("click OnlineDictListView 2");
-        phone.Do("click CategoryListItemListView 0");
-        phone.Do("tap AppBarDownload");
-        Assert.Contains("toast: Online Thesaurus has been downloaded.", phone.WaitFor("has been downloaded"));
-        for (var i = 0; i < 4; i++) phone.Do("back");
+        DownloadFirst(phone, 2, "Online Thesaurus");
         phone.Do("type WordBox good");
         Assert.Contains("Online Thesaurus", phone.Do("click SearchListView 1"));
         Assert.Contains("script: SetInnerHTML(\"online_201\", \"Synonyms: fine, excellent", phone.WaitFor("SetInnerHTML"));
