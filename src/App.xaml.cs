@@ -293,7 +293,10 @@ namespace Quavefen
                     IsSyncing = false;
                     IsNeedReLoadWordList = true;
                     IsNeedReLoadHistoryList = true;
-                    SaveSettings("last_sync_time", DateTime.Now.ToFileTime());
+                    if (info.GetResults() == 200)
+                    {
+                        SaveSettings("last_sync_time", DateTime.Now.ToFileTime());
+                    }
                     if (action != null)
                     {
                         action();
@@ -301,6 +304,7 @@ namespace Quavefen
                 }
                 catch (Exception e)
                 {
+                    IsSyncing = false;
                     if (action != null)
                     {
                         action();
@@ -316,7 +320,7 @@ namespace Quavefen
             var lastSyncValue = RetrieveSettings("last_sync_time");
             if (lastSyncValue != null)
             {
-                var lastSyncTime = DateTime.FromFileTime(long.Parse((string)lastSyncValue)).ToString("yyyy/M/d/ HH:mm:ss");
+                var lastSyncTime = DateTime.FromFileTime(long.Parse((string)lastSyncValue)).ToString("yyyy/M/d HH:mm:ss");
                 ViewModel.LastSyncUpdateTime = string.Format(LocalizedStrings.SyncLastUpdateTime, lastSyncTime);
             }
         }

@@ -50,7 +50,8 @@ public class AccountTests
     public void RegisterAndLogInFromTheMainPageDialogThenSync()
     {
         var name = NewName();
-        using var phone = new PhoneSession();
+        var network = new Relay();
+        using var phone = new PhoneSession(env: network.Env);
         Star(phone, "go");
         phone.Do("choose MainPivot 1");
         Assert.Contains("commands: [0] log in (disabled)", phone.Do("tap LeftPanel"));
@@ -61,6 +62,8 @@ public class AccountTests
         phone.Do("answer 0");
         phone.WaitFor("toast: Registered.");
         Assert.Contains("Last sync: ", phone.WaitFor("Last sync: "));
+        // The password does not cross the network as plain text.
+        Assert.DoesNotContain(Password, network.Sent);
 
         using var other = new PhoneSession();
         SignInFromWordBooks(other, name, password: "wrong");
@@ -119,6 +122,14 @@ public class AccountTests
         phone.Do("choose MainPivot 2");
         phone.Do("tap Button#0");
         Assert.Contains("page: SettingPage", phone.WaitFor("toast: Sync finished."));
+
+        // A sync whose answer cannot be read ends, so the next one starts.
+        phone.End();
+        using var broken = new PhoneSession(phone.DataDir, env: new Relay(brokenPath: "/api/v2/sync").Env);
+        broken.Do("choose MainPivot 1");
+        broken.Do("tap AppBarSync");
+        for (var i = 0; i < 40 && broken.Screen.Contains("SyncProgressBar"); i++) broken.Do("wait 250");
+        Assert.Contains("toast: Syncing...\n", broken.Do("tap AppBarSync"));
     }
 
     /// <summary>The phone's stored last sync time is set back 20 minutes between two runs.</summary>

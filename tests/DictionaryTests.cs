@@ -1,6 +1,3 @@
-using System.Net;
-using System.Net.Sockets;
-using System.Text;
 using System.Text.RegularExpressions;
 
 namespace Quavefen.Tests;
@@ -17,9 +14,10 @@ public class DictionaryTests
 
     private static string Row(string screen, string name) => Regex.Match(screen, @"\[(\d+)\] " + name).Groups[1].Value;
 
-    /// <summary>On the catalogue: downloads the first dictionary of the category, then goes back to the main page.</summary>
+    /// <summary>On the catalogue, once loaded: downloads the first dictionary of the category, then goes back to the main page.</summary>
     private static void DownloadFirst(PhoneSession phone, int category, string name)
     {
+        phone.WaitFor("[2] Online dictionary");
         phone.Do("click OnlineDictListView " + category);
         phone.Do("click CategoryListItemListView 0");
         phone.Do("tap AppBarDownload");
@@ -64,7 +62,17 @@ public class DictionaryTests
     [Fact]
     public void CatalogueDownloadWithProgressCancelAndFinish()
     {
-        using var phone = new PhoneSession(env: SlowDownloads());
+        // Offline, the catalogue stops loading, and its search finds nothing.
+        using (var offline = new PhoneSession(env: new Dictionary<string, string>(ServiceStandIn.Env) { ["HTTP_PROXY"] = "http://127.0.0.1:9" }))
+        {
+            offline.Do("tap AppBarButton#2");
+            offline.Do("tap DownloadAppBarButton");
+            Assert.DoesNotContain("ProgressBar", offline.Do("wait 2000"));
+            offline.Do("tap AppBarSearch");
+            Assert.DoesNotContain("error:", offline.Do("type SearchBox Idioms"));
+        }
+
+        using var phone = new PhoneSession(env: new Relay(slowDownloads: true).Env);
         phone.Do("tap AppBarButton#2");
         phone.Do("tap DownloadAppBarButton");
         Assert.Contains("[2] Online dictionary", phone.WaitFor("[2] Online dictionary"));
@@ -98,7 +106,6 @@ public class DictionaryTests
         using var phone = new PhoneSession();
         phone.Do("tap AppBarButton#2");
         phone.Do("tap DownloadAppBarButton");
-        phone.WaitFor("[2] Online dictionary");
         DownloadFirst(phone, 2, "Online Thesaurus");
         phone.Do("type WordBox good");
         Assert.Contains("Online Thesaurus", phone.Do("click SearchListView 1"));
@@ -135,44 +142,6 @@ public class DictionaryTests
         Assert.Contains("LocalDictListView (ListView) 3 items", screen);
         Assert.Contains("Tool Words", screen);
         Assert.True(File.Exists(Path.Combine(data, "LocalState", "tools.eudb")));
-    }
-
-    /// <summary>A proxy before the service stand-in that hands downloads on 100 bytes at a time, as a slow network would.</summary>
-    private static Dictionary<string, string> SlowDownloads()
-    {
-        var listener = new TcpListener(IPAddress.Loopback, 0);
-        listener.Start();
-        var service = new Uri(ServiceStandIn.Env["HTTP_PROXY"]);
-        _ = Task.Run(async () =>
-        {
-            while (true)
-            {
-                var client = await listener.AcceptTcpClientAsync();
-                _ = Task.Run(async () =>
-                {
-                    using var phone = client;
-                    using var server = new TcpClient();
-                    await server.ConnectAsync(service.Host, service.Port);
-                    var slow = false;
-                    await Task.WhenAny(Pump(phone.GetStream(), server.GetStream(), text => slow |= text.Contains("dictlib/download"), () => false),
-                        Pump(server.GetStream(), phone.GetStream(), _ => { }, () => slow));
-                });
-            }
-        });
-        var env = new Dictionary<string, string>(ServiceStandIn.Env);
-        env["HTTP_PROXY"] = env["HTTPS_PROXY"] = "http://127.0.0.1:" + ((IPEndPoint)listener.LocalEndpoint).Port;
-        return env;
-    }
-
-    private static async Task Pump(Stream from, Stream to, Action<string> seen, Func<bool> slow)
-    {
-        var buffer = new byte[100];
-        int n;
-        while ((n = await from.ReadAsync(buffer)) > 0)
-        {
-            seen(Encoding.ASCII.GetString(buffer, 0, n));
-            await to.WriteAsync(buffer, 0, n);
-            if (slow()) await Task.Delay(400);
-        }
+        Assert.DoesNotContain(phone.OpenFiles(), file => file.StartsWith(outside));
     }
 }

@@ -81,6 +81,14 @@ public class LicenceTests
         var scanning = phone.Do("wait 3000");
         Assert.Contains("PreviewElement (CaptureElement) preview", scanning);
         Assert.DoesNotContain("dialog:", scanning);
+        // Each round lets go of its photo.
+        Assert.True(phone.OpenFiles().Count(file => file.Contains("photo.jpg")) <= 1);
+        // The capture button, tapped while scanning, is ready again after each photo, taken or not.
+        for (var i = 0; i < 3; i++)
+        {
+            Assert.DoesNotContain("error:", phone.Do("tap BtnCapturePhoto"));
+            Assert.Contains("BtnCapturePhoto (Button) \"\"\n", phone.WaitFor("BtnCapturePhoto (Button) \"\"\n"));
+        }
         Assert.Contains(Unlicensed, phone.Do("back"));
     }
 

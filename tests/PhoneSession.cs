@@ -77,6 +77,24 @@ public sealed class PhoneSession : IDisposable
         return text.ToString();
     }
 
+    /// <summary>The files the phone's process holds open now (read from /proc).</summary>
+    public string[] OpenFiles()
+    {
+        var open = new List<string>();
+        foreach (var fd in Directory.GetFiles($"/proc/{_process.Id}/fd"))
+        {
+            try
+            {
+                open.Add(new FileInfo(fd).LinkTarget);
+            }
+            catch (IOException)
+            {
+                // Closed meanwhile.
+            }
+        }
+        return open.Where(path => path != null).ToArray();
+    }
+
     /// <summary>The path of a program built from stubs/&lt;project&gt; in the test run's configuration.</summary>
     public static string Built(string project, string file)
     {

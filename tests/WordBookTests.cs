@@ -91,6 +91,10 @@ public class WordBookTests
     {
         using var phone = new PhoneSession();
         AddBook(phone, "Verbs");
+        // The notes list, shown empty first, shows the note later.
+        phone.Do("click StudyMainListView 1");
+        phone.WaitFor("Nothing here yet.");
+        phone.Do("back");
         Look(phone, "go", 1);
         Assert.Contains("[0] Verbs", phone.Do(Cmd + "studyflag0"));
         Assert.Contains("page: WordDetailPage", phone.Do("click CategoryListView 0"));

@@ -183,7 +183,7 @@ namespace Quavefen.Pages
             const string uri = "https://api.weibo.com/oauth2/access_token";
 
             HttpClientHandler handler = new HttpClientHandler {AutomaticDecompression = DecompressionMethods.GZip};
-            var httpClient = new HttpClient(handler);
+            using var httpClient = new HttpClient(handler);
             httpClient.DefaultRequestHeaders.Add("ContentType", "application/x-www-form-urlencoded");
 
             //http://open.weibo.com/wiki/OAuth2/access_token
@@ -195,40 +195,47 @@ namespace Quavefen.Pages
                 new KeyValuePair<string, string>("client_secret", QuavefenConstants.OAUTH_WEIBO_AppSecret),
                 new KeyValuePair<string, string>("redirect_uri", QuavefenConstants.OAUTH_WEIBO_RedirectUri)
             };
-            var response = await httpClient.PostAsync(uri, new FormUrlEncodedContent(postQueryUris));
-            
-            App.WpLog("StatusCode: " + response.StatusCode);
-
-            // Throws on a non-success status, so the IsSuccessStatusCode check that follows is
-            // always true once reached.
-            response.EnsureSuccessStatusCode();
-            if (response.IsSuccessStatusCode)
+            try
             {
-                string con = "";
-                using (Stream d = await response.Content.ReadAsStreamAsync())
-                using (StreamReader sr = new StreamReader(d))
+                using var response = await httpClient.PostAsync(uri, new FormUrlEncodedContent(postQueryUris));
+            
+                App.WpLog("StatusCode: " + response.StatusCode);
+
+                // Throws on a non-success status, so the IsSuccessStatusCode check that follows is
+                // always true once reached; the failure is shown as a failed login.
+                response.EnsureSuccessStatusCode();
+                if (response.IsSuccessStatusCode)
                 {
-                    while (!sr.EndOfStream)
+                    string con = "";
+                    using (Stream d = await response.Content.ReadAsStreamAsync())
+                    using (StreamReader sr = new StreamReader(d))
                     {
-                        // Concatenates lines without separators; this suits a JSON body, where
-                        // line breaks carry no meaning.
-                        con += sr.ReadLine();
+                        while (!sr.EndOfStream)
+                        {
+                            // Concatenates lines without separators; this suits a JSON body, where
+                            // line breaks carry no meaning.
+                            con += sr.ReadLine();
+                        }
                     }
+
+                    // Deserializing into string values requires every field in the response to be a
+                    // JSON string; the indexers throw if access_token or uid is absent.
+                    var conDic = JsonConvert.DeserializeObject<Dictionary<string, string>>(con);
+
+                    var queryUris = new List<KeyValuePair<string, string>>
+                    {
+                        new KeyValuePair<string, string>("openid_accesstoken", conDic["access_token"]),
+                        new KeyValuePair<string, string>("openid_type", "weibo"),
+                        new KeyValuePair<string, string>("openid", conDic["uid"])
+                    };
+                    LoginAction(queryUris);
                 }
-
-                // Deserializing into string values requires every field in the response to be a
-                // JSON string; the indexers throw if access_token or uid is absent.
-                var conDic = JsonConvert.DeserializeObject<Dictionary<string, string>>(con);
-
-                var queryUris = new List<KeyValuePair<string, string>>
-                {
-                    new KeyValuePair<string, string>("openid_accesstoken", conDic["access_token"]),
-                    new KeyValuePair<string, string>("openid_type", "weibo"),
-                    new KeyValuePair<string, string>("openid", conDic["uid"])
-                };
-                LoginAction(queryUris);
             }
-
+            catch (Exception ex)
+            {
+                App.WpLog(ex);
+                App.ShowTextToast(LocalizedStrings.ToastLoginFail, false);
+            }
         }
 
         private async void RequestAccessTokenWithAuthorizeCode_Tencent(string code)
@@ -266,9 +273,13 @@ namespace Quavefen.Pages
                 return;
             }
             int openidInex = jsonRs.IndexOf("openid\":\"", StringComparison.Ordinal);
+            // A reply without the openid marker, such as an error body, ends the flow as above.
+            if (openidInex == -1)
+            {
+                return;
+            }
             // The 9 added to the index is the length of openid":" and the openid is read as
-            // exactly 32 characters; if the marker is missing, IndexOf returns -1 and the read
-            // starts at position 8.
+            // exactly 32 characters.
             string openid = jsonRs.Substring(openidInex + 9, 32);
             var queryUris = new List<KeyValuePair<string, string>>
             {

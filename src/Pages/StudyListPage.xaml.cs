@@ -58,11 +58,10 @@ namespace Quavefen.Pages
         /// page was reached.  The Parameter property provides the group to be displayed.</param>
         protected override void OnNavigatedTo(NavigationEventArgs e)
         {
-            // 默认显示没有任何生词数据
-            EmptyContenTextBlock.Visibility = Visibility.Collapsed;
-
             // 这个页面回退的时候不用重载
             if (e.Parameter == null || !NeedReload) return;
+            // 默认显示没有任何生词数据
+            EmptyContenTextBlock.Visibility = Visibility.Collapsed;
             // Clearing the flag means a later return to this cached page keeps its current list.
             // _lastSortType is set to -1 so LoadListViewDataAction does not skip the stored sort
             // value.
@@ -187,6 +186,7 @@ namespace Quavefen.Pages
                                 {
                                     zoomedOutView.ItemsSource = CvsListSource.View.CollectionGroups;
                                 }
+                                SemanticZoom.Visibility = Visibility.Visible;
                                 if (tempList.Count == 0)
                                 {
                                     TipsEmptyContentAction();

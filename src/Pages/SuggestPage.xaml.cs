@@ -103,7 +103,7 @@ namespace Quavefen.Pages
 
         private static bool IsValidEmail(string Email)
         {
-            return Regex.IsMatch(Email, @"\w+([-+.]\w+)*@\w+([-.]\w+)*\.\w+([-.]\w+)*");
+            return Regex.IsMatch(Email, @"^\w+([-+.]\w+)*@\w+([-.]\w+)*\.\w+([-.]\w+)*$");
         }
 
         private void CancelAppBarButton_OnClick(object sender, RoutedEventArgs e)

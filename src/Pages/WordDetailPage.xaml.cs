@@ -575,14 +575,14 @@ namespace Quavefen.Pages
                 SimpleExpWordTextBlock.Text = tapWord;
                 SimpleExpTextBlock.Text = "loading...";
                 var wordExpAsync = App.ShareQuavefenLibs().GetDicCompactExplainAsync(dbIndex);
-                wordExpAsync.Completed += delegate(IAsyncOperation<string> info, AsyncStatus status)
+                wordExpAsync.Completed += async delegate(IAsyncOperation<string> info, AsyncStatus status)
                 {
-                    String sResult = info.GetResults();
+                    String sResult = status == AsyncStatus.Completed ? info.GetResults() : null;
                     if (String.IsNullOrEmpty(sResult))
                     {
                         sResult = LocalizedStrings.GetText("Load_word_exp_fail");// "加载释义失败";
                     }
-                    SimpleExpTextBlock.Text = sResult;
+                    await Dispatcher.RunAsync(CoreDispatcherPriority.Normal, () => SimpleExpTextBlock.Text = sResult);
                 };
             }
             else

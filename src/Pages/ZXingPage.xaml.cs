@@ -70,7 +70,9 @@ namespace Quavefen.Pages
 
             catch (Exception ex)
             {
-                // If the camera fails to start, the page shows a toast and leaves at once.
+                // If the camera fails to start, the page releases it, shows a toast and leaves at
+                // once.
+                _cameraCapture.Dispose();
                 App.ShowTextToast("Camera error!", false);
                 NavigateBackAction();
                 App.WpLog(ex);
@@ -85,10 +87,12 @@ namespace Quavefen.Pages
         {
             App.UpdateRotationAction();
             // When NavigateBackAction has set this flag, it has already released the camera, so
-            // the release is not repeated here.
+            // the release is not repeated here. Otherwise the flag is set so that no decode round
+            // goes on after the page is left.
             if (_needStopDecode)
                 return;
 
+            _needStopDecode = true;
             TryReleaseCamera();
         }
 
@@ -149,6 +153,7 @@ namespace Quavefen.Pages
                                 writeableBitmap.SetSource(stream);
 
                                 _result = DecodeImageBitmap(writeableBitmap);
+                                stream.Dispose();
 
                                 // Every capture reuses the name "photo.jpg". The file is deleted
                                 // once it has been decoded, before the result is checked.
@@ -163,7 +168,8 @@ namespace Quavefen.Pages
                                 else
                                 {
                                     var success = await SendDelegateAction(_result.Text);
-                                    if (success)
+                                    // A page already left does not navigate back again.
+                                    if (success && !_needStopDecode)
                                     {
                                         // Set before navigating back so that any capture still
                                         // pending returns at its first check and starts no new
@@ -280,11 +286,20 @@ namespace Quavefen.Pages
             // The button stays disabled while a capture is in progress, so clicks cannot overlap.
             BtnCapturePhoto.IsEnabled = false;
 
-            var photoStorageFile = await _cameraCapture.CapturePhoto("photo.jpg");
-            BitmapImage bitmap = new BitmapImage();
-            var stream = await photoStorageFile.OpenReadAsync();
-            await bitmap.SetSourceAsync(stream);
-            PhotoListView.Items.Add(bitmap);
+            try
+            {
+                var photoStorageFile = await _cameraCapture.CapturePhoto("photo.jpg");
+                BitmapImage bitmap = new BitmapImage();
+                using (var stream = await photoStorageFile.OpenReadAsync())
+                {
+                    await bitmap.SetSourceAsync(stream);
+                }
+                PhotoListView.Items.Add(bitmap);
+            }
+            catch (Exception ex)
+            {
+                App.WpLog(ex);
+            }
             BtnCapturePhoto.IsEnabled = true;
         }
 

@@ -116,6 +116,10 @@ namespace Quavefen.QuavefenApi
                 };
                 doneDelegate(dictionary);
             }
+            else
+            {
+                doneDelegate(null);
+            }
         }
 
         /// <summary>
@@ -137,14 +141,22 @@ namespace Quavefen.QuavefenApi
                         foreach (var value in jsonArray)
                         {
                             var current = value;
-                            var jo = current.GetObject();
-                            var thisInfo = new QuaveFenInfo
+                            QuaveFenInfo thisInfo;
+                            try
                             {
-                                DicId = (int)jo.GetNamedNumber("id"),
-                                Name = jo.GetNamedString("name"),
-                                Category = jo.GetNamedString("category"),
-                                Info = jo.GetNamedString("desc"),
-                            };
+                                var jo = current.GetObject();
+                                thisInfo = new QuaveFenInfo
+                                {
+                                    DicId = (int)jo.GetNamedNumber("id"),
+                                    Name = jo.GetNamedString("name"),
+                                    Category = jo.GetNamedString("category"),
+                                    Info = jo.GetNamedString("desc"),
+                                };
+                            }
+                            catch (Exception)
+                            {
+                                continue;
+                            }
                             if (retList.Count == 0)
                             {
                                 var newGroup = new StudyWordGroup<QuaveFenInfo>
@@ -183,7 +195,7 @@ namespace Quavefen.QuavefenApi
         {
             try
             {
-                var loginPath = isLogin ? "http://api.dictservice.example/api/v2/auth/authorize?username=" : "http://api.dictservice.example/api/v2/auth/newaccount?username=";
+                var loginPath = isLogin ? "https://api.dictservice.example/api/v2/auth/authorize?username=" : "https://api.dictservice.example/api/v2/auth/newaccount?username=";
                 var fullPath =
                     loginPath + WebUtility.UrlEncode(name) +
                     "&password=" + WebUtility.UrlEncode(pwd) + "&client=windows_phone&ver=1&productid=23&appid=" +
@@ -206,8 +218,12 @@ namespace Quavefen.QuavefenApi
                         App.SaveSettings("expirein", json.GetNamedNumber("expirein"));
                         App.SaveSettings("token", json.GetNamedString("token"));
                         App.SaveSettings("userid", json.GetNamedString("userid"));
+                        doneDelegate(true);
                     }
-                    doneDelegate(true);
+                    else
+                    {
+                        doneDelegate(false);
+                    }
                 }
                 catch (Exception ex)
                 {
@@ -231,9 +247,9 @@ namespace Quavefen.QuavefenApi
         public static async void LoginWithOpenIdJson(IEnumerable<KeyValuePair<string, string>> postContent, RequestDoneDelegate doneDelegate)
         {
             var ret = await QuavefenHttpApi.PostAsyncTask(
-                new Uri("http://api.dictservice.example/api/v2/auth/LoginAccountWithOpenId"),
+                new Uri("https://api.dictservice.example/api/v2/auth/LoginAccountWithOpenId"),
                 postContent, null,
-                App.ShareQuavefenLibs().GenerateAuthorizationHead("http://api.dictservice.example/api/v2/auth/LoginAccountWithOpenId"),
+                App.ShareQuavefenLibs().GenerateAuthorizationHead("https://api.dictservice.example/api/v2/auth/LoginAccountWithOpenId"),
                 UserAgent(),
                 false);
             if (ret == null)
@@ -251,8 +267,12 @@ namespace Quavefen.QuavefenApi
                     App.SaveSettings("expirein", json.GetNamedNumber("expirein"));
                     App.SaveSettings("token", json.GetNamedString("token"));
                     App.SaveSettings("userid", json.GetNamedString("userid"));
+                    doneDelegate(true);
                 }
-                doneDelegate(true);
+                else
+                {
+                    doneDelegate(false);
+                }
             }
             catch (Exception ex)
             {
@@ -310,7 +330,7 @@ namespace Quavefen.QuavefenApi
         public static async Task<string> GetAsyncTask(Uri url)
         {
 
-            HttpClient httpClient = new HttpClient();
+            using HttpClient httpClient = new HttpClient();
             httpClient.Timeout = TimeSpan.FromSeconds(HttpTimeOut);//超时统一设定
             try
             {
@@ -338,7 +358,7 @@ namespace Quavefen.QuavefenApi
         {
             var handler = new HttpClientHandler();
             handler.AutomaticDecompression = DecompressionMethods.GZip;
-            HttpClient httpClient = new HttpClient(handler);
+            using HttpClient httpClient = new HttpClient(handler);
             if (!string.IsNullOrEmpty(acceptValue))
             {
                 httpClient.DefaultRequestHeaders.Accept.Add(new System.Net.Http.Headers.MediaTypeWithQualityHeaderValue(acceptValue));

@@ -158,10 +158,10 @@ namespace Quavefen.Support
         /// The user name is appended straight after "username=", so any query encoding must be done
         /// by the caller.
         /// </summary>
-        public const string LoginBaseUrl = "http://api.dictionary-portal.example/api/v2/auth/authorize?username=";
-        public const string RegisterBaseUrl = "http://api.dictionary-portal.example/api/v2/auth/newaccount?username=";
+        public const string LoginBaseUrl = "https://api.dictionary-portal.example/api/v2/auth/authorize?username=";
+        public const string RegisterBaseUrl = "https://api.dictionary-portal.example/api/v2/auth/newaccount?username=";
 
-        public const string AuthOpenIdLogin = "http://api.dictionary-portal.example/api/v2/auth/LoginAccountWithOpenId";
+        public const string AuthOpenIdLogin = "https://api.dictionary-portal.example/api/v2/auth/LoginAccountWithOpenId";
         public const string KWbAuthorizeUrl = "https://api.weibo.com/oauth2/authorize";
         public const string KWbAccessTokenUrl = "https://api.weibo.com/oauth2/access_token";
 

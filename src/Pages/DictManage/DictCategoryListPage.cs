@@ -26,7 +26,7 @@ using libdict;
 namespace Quavefen.Pages.DictManage {
 public sealed partial class DictCategoryListPage : Page, IComponentConnector {
    private readonly NavigationHelper _navigationHelper;
-   private ObservableCollection < QuaveFenInfo > _onLineList;
+   private ObservableCollection < QuaveFenInfo > _onLineList = new ObservableCollection < QuaveFenInfo > ();
    private List < DictCategoryItemModel > _categoryList;
    public static bool IsSearching;
    private static CancellationTokenSource _cts;
@@ -55,7 +55,7 @@ public sealed partial class DictCategoryListPage : Page, IComponentConnector {
    private void InitPageListAction(ObservableCollection < QuaveFenInfo > exp, ObservableCollection < QuaveFenInfo > sp) {
     ProgressBar.Visibility = Visibility.Visible;
     // The callback may run off the UI thread, so all control and field updates are marshalled to
-    // the dispatcher. A null result only hides the progress bar and leaves the lists unset.
+    // the dispatcher. A null result only hides the progress bar and leaves the lists as they are.
     var innerTask = new Task(() => QuavefenHttpApi.GetOnlineListAction(exp, sp, async result => {
      await
      Dispatcher.RunAsync(CoreDispatcherPriority.Normal,
@@ -195,11 +195,11 @@ public sealed partial class DictCategoryListPage : Page, IComponentConnector {
    /// </summary>
    public static async void DownloadProgress(DownloadOperation download) {
     try {
-     double percent = 100;
-     if (download.Progress.BytesReceived > 0) {
+     double percent = download.Progress.Status == BackgroundTransferStatus.Completed ? 100 : 0;
+     if (download.Progress.TotalBytesToReceive > 0) {
       // Integer division: both byte counts are unsigned 64-bit, so the percent is truncated before
-      // widening to double (e.g. 999 of 1000 bytes gives 99, not 99.9). The value stays 100 while
-      // nothing is received yet, so a zero-byte start is treated as finished below.
+      // widening to double (e.g. 999 of 1000 bytes gives 99, not 99.9). While the size is unknown
+      // the value stays 0, or 100 once the download has completed.
       percent = download.Progress.BytesReceived * 100 / download.Progress.TotalBytesToReceive;
      }
      // Stays null for statuses not listed here, such as Completed, which clears the shown status

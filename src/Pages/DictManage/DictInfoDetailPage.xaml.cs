@@ -30,10 +30,10 @@ namespace Quavefen.Pages.DictManage
             InitializeComponent();
 
             _navigationHelper = new NavigationHelper(this, false);
-            // The handler is static and shared by every instance, and this line never
-            // unsubscribes. Earlier pages stay subscribed, so each one checks the id against its
-            // own dictionary before touching its controls.
-            DownloadCompleteDelegate += DownloadCompleteEvent;
+            // The handler is static and shared by every instance; each new page takes the place
+            // of the last one's, so pages left earlier are not kept alive by it. The page checks
+            // the id against its own dictionary before touching its controls.
+            DownloadCompleteDelegate = DownloadCompleteEvent;
         }
 
         private async void DownloadCompleteEvent(long dbId)
@@ -232,10 +232,12 @@ namespace Quavefen.Pages.DictManage
                 {
                     if (_quaveFenInfo == null) return;
                     // This guard runs on a pool thread before the dispatcher hop. The flag is only
-                    // set to true on the UI thread, so two quick clicks can both pass it.
+                    // set to true on the UI thread, so two quick clicks can both pass it; the
+                    // second is stopped there.
                     if (_currentDbIsDownloading || _currentHasDownload) return;
                     await Dispatcher.RunAsync(CoreDispatcherPriority.Normal, () =>
                     {
+                        if (_currentDbIsDownloading) return;
                         _currentDbIsDownloading = true;
                         QuavefenHttpApi.StartDownloadAction(_quaveFenInfo, DictCategoryListPage.GetCts(),
                             new Progress<DownloadOperation>(DictCategoryListPage.DownloadProgress));

@@ -341,10 +341,10 @@ namespace Quavefen.Pages.DictManage
             CreationCollisionOption option)
         {
             StorageFile file = await desiredFolder.CreateFileAsync(desiredNewName, option);
-            StorageStreamTransaction transaction = await file.OpenTransactedWriteAsync();
+            using StorageStreamTransaction transaction = await file.OpenTransactedWriteAsync();
 
             BasicProperties originalProperties = await self.GetBasicPropertiesAsync();
-            IInputStream inputStream = await self.OpenSequentialReadAsync();
+            using IInputStream inputStream = await self.OpenSequentialReadAsync();
 
             // Copies in chunks of at most MaxBufferSize bytes, so a large dictionary file never
             // needs one buffer of its full size. A 40 MB file is written as 16 MB, 16 MB, then 8
@@ -355,17 +355,14 @@ namespace Quavefen.Pages.DictManage
                     originalProperties.Size - size >= MaxBufferSize ?
                     MaxBufferSize : originalProperties.Size - size;
 
-                ulong bytesToReadL = bytesToRead;
-
                 IBuffer buf = BytesToBuffer(new byte[bytesToRead]);
-                await inputStream.ReadAsync(buf, (uint) bytesToRead, InputStreamOptions.None);
+                buf = await inputStream.ReadAsync(buf, (uint) bytesToRead, InputStreamOptions.None);
 
                 await transaction.Stream.GetOutputStreamAt(size).WriteAsync(buf);
 
-                // The offset advances by the bytes requested rather than by the buffer's filled
-                // length. The next write position therefore assumes each read filled the whole
-                // chunk.
-                size += bytesToReadL;
+                // The offset advances by the bytes the read filled, which may be fewer than
+                // requested.
+                size += buf.Length;
             }
 
             // Nothing is visible at the destination as the new content until the commit. With

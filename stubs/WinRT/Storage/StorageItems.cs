@@ -93,8 +93,8 @@ namespace Windows.Storage
         public IAsyncAction DeleteAsync() => StorageIO.Run(() => Directory.Delete(Path, true));
     }
 
-    /// <summary>A write that becomes visible at the file only on CommitAsync: the stream is a copy beside it.</summary>
-    public sealed class StorageStreamTransaction
+    /// <summary>A write that becomes visible at the file only on CommitAsync: the stream is a copy beside it, dropped on Dispose when not committed.</summary>
+    public sealed class StorageStreamTransaction : IDisposable
     {
         private readonly string _target;
         private readonly string _temp;
@@ -115,6 +115,12 @@ namespace Windows.Storage
             _stream.Close();
             File.Move(_temp, _target, true);
         });
+
+        public void Dispose()
+        {
+            _stream.Close();
+            File.Delete(_temp);
+        }
     }
 
     public static class FileIO

@@ -144,7 +144,7 @@ namespace Windows.Networking.BackgroundTransfer
             else
             {
                 DownloadRegistry.Save();
-                Report(false);
+                Report();
             }
             return true;
         }
@@ -184,6 +184,7 @@ namespace Windows.Networking.BackgroundTransfer
                             var length = response.Content.Headers.ContentLength;
                             _total = length.HasValue ? offset + (ulong)length.Value : 0;
                         }
+                        Report();
                         using (var body = await response.Content.ReadAsStreamAsync(ct).ConfigureAwait(false))
                         using (var file = new FileStream(FilePath, FileMode.OpenOrCreate, FileAccess.Write, FileShare.ReadWrite | FileShare.Delete))
                         {
@@ -208,14 +209,14 @@ namespace Windows.Networking.BackgroundTransfer
                                     await file.FlushAsync(ct).ConfigureAwait(false);
                                     lastReport = DateTime.UtcNow;
                                     lastBytes = received;
-                                    Report(false);
+                                    Report();
                                 }
                             }
                         }
                     }
                 }
                 if (!Finish(BackgroundTransferStatus.Completed)) return;
-                Report(true);
+                Report();
                 _finished.TrySetResult(this);
             }
             catch (Exception) when (ct.IsCancellationRequested)
@@ -225,7 +226,7 @@ namespace Windows.Networking.BackgroundTransfer
             catch (Exception e)
             {
                 if (!Finish(BackgroundTransferStatus.Error)) return;
-                Report(false);
+                Report();
                 _finished.TrySetException(e is HttpRequestException || (e is IOException && !(e is FileNotFoundException))
                     ? new Exception(e.Message, e) { HResult = BackgroundTransferError.HResultCannotConnect } : e);
             }
@@ -244,15 +245,11 @@ namespace Windows.Networking.BackgroundTransfer
             return true;
         }
 
-        /// <summary>Tells the listeners; nothing while no byte has arrived, except the end (0 bytes reads as "done" in a percentage).</summary>
-        private void Report(bool final)
+        /// <summary>Tells the listeners.</summary>
+        private void Report()
         {
             IProgress<DownloadOperation>[] listeners;
-            lock (_gate)
-            {
-                if (!final && _received == 0) return;
-                listeners = _listeners.ToArray();
-            }
+            lock (_gate) listeners = _listeners.ToArray();
             foreach (var l in listeners) l.Report(this);
         }
     }

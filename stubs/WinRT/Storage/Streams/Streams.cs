@@ -23,12 +23,12 @@ namespace Windows.Storage.Streams
 
     public enum InputStreamOptions : uint { None = 0 }
 
-    public interface IInputStream
+    public interface IInputStream : IDisposable
     {
         IAsyncOperationWithProgress<IBuffer, uint> ReadAsync(IBuffer buffer, uint count, InputStreamOptions options);
     }
 
-    public interface IOutputStream
+    public interface IOutputStream : IDisposable
     {
         IAsyncOperationWithProgress<uint, uint> WriteAsync(IBuffer buffer);
     }
@@ -46,7 +46,7 @@ namespace Windows.Storage.Streams
     }
 
     /// <summary>The one stream of the stand-in: a .NET stream (a file) shared by the stream and its input/output views, each with its own position.</summary>
-    internal sealed class NetRandomAccessStream : IRandomAccessStreamWithContentType, IDisposable
+    internal sealed class NetRandomAccessStream : IRandomAccessStreamWithContentType
     {
         private sealed class Shared
         {
