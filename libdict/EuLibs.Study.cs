@@ -19,7 +19,7 @@ namespace libdict
                 switch (listType)
                 {
                     case 0:
-                        return _user.Words.Count(w => w.Rating > 0 && (categoryId == -1 || w.Categories.Contains(categoryId)));
+                        return _user.Words.Count(w => w.Rating > 0 && (categoryId == StudyAllId || w.Categories.Contains(categoryId)));
                     case 1:
                         return _user.History.Count;
                     case 2:

@@ -115,7 +115,7 @@ namespace libdict
         /// The view last shown: -1 the entry, 0 or more a forms record.
         /// </summary>
         [JsonPropertyName("recordType")]
-        public int RecordType { get; set; } = -1;
+        public int RecordType { get; set; } = EuDBIndex.RecordTypeEntry;
 
         [JsonPropertyName("time")]
         public DateTime Time { get; set; }

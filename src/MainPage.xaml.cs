@@ -356,22 +356,22 @@ namespace Quavefen
                 var defualtSelectedId = App.ShareQuavefenLibs().GetDefaultCategoryId();
                 var dataList = new List<StudyCategroyModel>();
                 //历史
-                var historyItem = new EuCategoryItem { Catid = -3, Name = LocalizedStrings.GetText("Word_List_History") };
+                var historyItem = new EuCategoryItem { Catid = QuavefenConstants.StudyCategoryHistory, Name = LocalizedStrings.GetText("Word_List_History") };
                 // The fixed entries are never marked as the default selection; only a user
                 // category whose id equals the default id is.
                 dataList.Add(new StudyCategroyModel(historyItem,
-                    App.ShareQuavefenLibs().GetCustomizeListCount(1, 0).ToString(), false, this));
+                    App.ShareQuavefenLibs().GetCustomizeListCount(QuavefenConstants.CusListTypeHistory, 0).ToString(), false, this));
 
 
                 //笔记
-                var noteItem = new EuCategoryItem { Catid = -2, Name = LocalizedStrings.GetText("Word_List_Note") };
+                var noteItem = new EuCategoryItem { Catid = QuavefenConstants.StudyCategoryNote, Name = LocalizedStrings.GetText("Word_List_Note") };
                 var noteModel = new StudyCategroyModel(noteItem,
-                    App.ShareQuavefenLibs().GetCustomizeListCount(2, 0).ToString(), false, this);
+                    App.ShareQuavefenLibs().GetCustomizeListCount(QuavefenConstants.CusListTypeAnnotation, 0).ToString(), false, this);
                 dataList.Add(noteModel);
 
-                var studyItem = new EuCategoryItem { Catid = -1, Name = LocalizedStrings.GetText("Word_List_Study") };
+                var studyItem = new EuCategoryItem { Catid = QuavefenConstants.StudyCategoryAll, Name = LocalizedStrings.GetText("Word_List_Study") };
                 dataList.Add(new StudyCategroyModel(studyItem,
-                        App.ShareQuavefenLibs().GetCustomizeListCount(0, -1).ToString(), false, this));
+                        App.ShareQuavefenLibs().GetCustomizeListCount(QuavefenConstants.CusListTypeStudyRate, QuavefenConstants.StudyCategoryAll).ToString(), false, this));
                 var dataListOriginal = new List<EuCategoryItem>();
                 App.ShareQuavefenLibs().GetCategoryList(dataListOriginal);
                 if (dataListOriginal.Count != 0)
@@ -380,7 +380,7 @@ namespace Quavefen
                     dataListOriginal.Select(
                         item =>
                             new StudyCategroyModel(item,
-                            App.ShareQuavefenLibs().GetCustomizeListCount(0, item.Catid).ToString(), item.Catid == defualtSelectedId, this)));
+                            App.ShareQuavefenLibs().GetCustomizeListCount(QuavefenConstants.CusListTypeStudyRate, item.Catid).ToString(), item.Catid == defualtSelectedId, this)));
                 }
                 await Dispatcher.RunAsync(Windows.UI.Core.CoreDispatcherPriority.Normal,
                     () =>
@@ -401,9 +401,9 @@ namespace Quavefen
             {
                 {
                     "studyCategory_intent_type",
-                    item.EuCategory.Catid == -2
+                    item.EuCategory.Catid == QuavefenConstants.StudyCategoryNote
                         ? QuavefenConstants.IntentType.StudyCategoryNote
-                        : item.EuCategory.Catid == -3
+                        : item.EuCategory.Catid == QuavefenConstants.StudyCategoryHistory
                             ? QuavefenConstants.IntentType.StudyCategoryQueryHistory
                             : QuavefenConstants.IntentType.StudyCategoryStudyWord
                 },
@@ -477,9 +477,9 @@ namespace Quavefen
                                                         {
                                                             {
                                                                 "studyCategory_intent_type",
-                                                                model.EuCategory.Catid == -2
+                                                                model.EuCategory.Catid == QuavefenConstants.StudyCategoryNote
                                                                     ? QuavefenConstants.IntentType.StudyCategoryNote
-                                                                    : model.EuCategory.Catid == -3
+                                                                    : model.EuCategory.Catid == QuavefenConstants.StudyCategoryHistory
                                                                         ? QuavefenConstants.IntentType.StudyCategoryQueryHistory
                                                                         : QuavefenConstants.IntentType.StudyCategoryStudyWord
                                                             },

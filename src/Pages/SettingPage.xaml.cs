@@ -347,7 +347,7 @@ namespace Quavefen.Pages
                     {
                         var studyListTask = new Task(async () =>
                         {
-                            App.ShareQuavefenLibs().ClearStudyList(-1);
+                            App.ShareQuavefenLibs().ClearStudyList(QuavefenConstants.StudyCategoryAll);
                             App.IsNeedReLoadWordList = true;
                         });
                         studyListTask.Start();

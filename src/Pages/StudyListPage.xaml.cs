@@ -153,10 +153,10 @@ namespace Quavefen.Pages
                             sortType = sortType == 1 ? 2 : 0;
                             var tempSections = new List<string>();
                             var tempLists = new List<IList<EuCustomizeListItem>>();
-                            // The first argument picks the list kind: 2 for notes here, 0 for
-                            // study words and 1 for history in the other branches. Notes pass 0 as
-                            // the category id, so no category is used.
-                            App.ShareQuavefenLibs().GetStudySections(2, sortType, 0, tempSections, tempLists);
+                            // The first argument picks the list kind: notes here, study words and
+                            // history in the other branches. Notes pass 0 as the category id, so no
+                            // category is used.
+                            App.ShareQuavefenLibs().GetStudySections(QuavefenConstants.CusListTypeAnnotation, sortType, 0, tempSections, tempLists);
                             App.WpLog(tempLists.Count);
                             var tempList = new List<StudyWordGroup<StudyGroupItemModel>>();
                             var countx = tempLists.Count;
@@ -206,7 +206,7 @@ namespace Quavefen.Pages
                     {
                         var dicDbIndex = new List<string>();
                         var lists = new List<IList<EuCustomizeListItem>>();
-                        App.ShareQuavefenLibs().GetStudySections(0, sortType, _currentCategoryId, dicDbIndex, lists);
+                        App.ShareQuavefenLibs().GetStudySections(QuavefenConstants.CusListTypeStudyRate, sortType, _currentCategoryId, dicDbIndex, lists);
 
                         var tempList = new List<StudyWordGroup<StudyGroupItemModel>>();
 
@@ -252,7 +252,7 @@ namespace Quavefen.Pages
                     {
                         var tempSections = new List<string>();
                         var tempLists = new List<IList<EuCustomizeListItem>>();
-                        App.ShareQuavefenLibs().GetStudySections(1, sortType, _currentCategoryId, tempSections, tempLists);
+                        App.ShareQuavefenLibs().GetStudySections(QuavefenConstants.CusListTypeHistory, sortType, _currentCategoryId, tempSections, tempLists);
                         var tempList = new List<StudyWordGroup<StudyGroupItemModel>>();
                         var countx = tempLists.Count;
                         App.WpLog(countx.ToString());

@@ -48,9 +48,9 @@ namespace Quavefen.ViewModels
             get
             {
                 return EuCategory != null &&
-                       (EuCategory.Catid != -1) &&
-                       (EuCategory.Catid != -2) &&
-                       (EuCategory.Catid != -3);
+                       (EuCategory.Catid != QuavefenConstants.StudyCategoryAll) &&
+                       (EuCategory.Catid != QuavefenConstants.StudyCategoryNote) &&
+                       (EuCategory.Catid != QuavefenConstants.StudyCategoryHistory);
             }
         }
 
@@ -63,10 +63,10 @@ namespace Quavefen.ViewModels
             get
             {
                 return EuCategory != null &&
-                       (EuCategory.Catid != -1) &&
-                       (EuCategory.Catid != -2) &&
-                       (EuCategory.Catid != -3) &&
-                       EuCategory.Catid != 0;
+                       (EuCategory.Catid != QuavefenConstants.StudyCategoryAll) &&
+                       (EuCategory.Catid != QuavefenConstants.StudyCategoryNote) &&
+                       (EuCategory.Catid != QuavefenConstants.StudyCategoryHistory) &&
+                       EuCategory.Catid != QuavefenConstants.StudyCategoryDefault;
             }
         }
 

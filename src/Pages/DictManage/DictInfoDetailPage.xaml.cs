@@ -12,6 +12,7 @@ using Windows.UI.Xaml.Controls;
 using Windows.UI.Xaml.Navigation;
 using Quavefen.Common;
 using Quavefen.QuavefenApi;
+using Quavefen.Support;
 using libdict;
 using Quavefen.Support.UI;
 
@@ -169,7 +170,7 @@ namespace Quavefen.Pages.DictManage
                 return;
             }
             //如果是内置词典
-            if (_quaveFenInfo.DicId == 1 || _quaveFenInfo.DicId <= 0 && _quaveFenInfo.DicId != -1234)
+            if (_quaveFenInfo.DicId == QuavefenConstants.DictMainDicFileId || _quaveFenInfo.DicId <= 0 && _quaveFenInfo.DicId != QuavefenConstants.MainDbOnlineDownloadId)
             {
                 AppBarDownload.Visibility = Visibility.Collapsed;
                 CommandBar.Visibility = Visibility.Collapsed;

@@ -35,11 +35,11 @@ namespace Quavefen.Support.UI
                 {
                     showStr = string.Format(LocalizedStrings.GetText("Dict_CgOrg_Suggestion1"), dbIndex.Word);
                 }
-                else if (dbIndex.Tag == -9)
+                else if (dbIndex.Tag == QuavefenConstants.DBIDX_TAG_CgSuggestion)
                 {
                     showStr = string.Format(LocalizedStrings.GetText("Dict_CgOrg_Suggestion"), dbIndex.Word);
                 }
-                else if (dbIndex.Tag == -8)
+                else if (dbIndex.Tag == QuavefenConstants.DBIDX_TAG_LocalNotFound)
                 {
                     showStr = LocalizedStrings.GetText("Dict_Search_Online");
                 }
@@ -89,11 +89,11 @@ namespace Quavefen.Support.UI
                     {
                         showStr = string.Format(LocalizedStrings.GetText("Dict_CgOrg_Suggestion1"), itemModel.DbIndex.Word);
                     }
-                    else if (itemModel.DbIndex.Tag == -9)
+                    else if (itemModel.DbIndex.Tag == QuavefenConstants.DBIDX_TAG_CgSuggestion)
                     {
                         showStr = string.Format(LocalizedStrings.GetText("Dict_CgOrg_Suggestion"), itemModel.DbIndex.Word);
                     }
-                    else if (itemModel.DbIndex.Tag == -8)
+                    else if (itemModel.DbIndex.Tag == QuavefenConstants.DBIDX_TAG_LocalNotFound)
                     {
                         showStr = LocalizedStrings.GetText("Dict_Search_Online");
                     }
@@ -365,11 +365,11 @@ namespace Quavefen.Support.UI
             {
                 return string.Format(LocalizedStrings.GetText("Dict_CgOrg_Suggestion1"), dbIndex.Word);
             }
-            else if (dbIndex.Tag == -9)
+            else if (dbIndex.Tag == QuavefenConstants.DBIDX_TAG_CgSuggestion)
             {
                 return string.Format(LocalizedStrings.GetText("Dict_CgOrg_Suggestion"), dbIndex.Word);
             }
-            else if (dbIndex.Tag == -8)
+            else if (dbIndex.Tag == QuavefenConstants.DBIDX_TAG_LocalNotFound)
             {
                 return LocalizedStrings.GetText("Dict_Search_Online");
             }
