@@ -729,8 +729,7 @@ namespace libdict
             try
             {
                 var values = ApplicationData.Current.LocalSettings.Values;
-                object value = values.ContainsKey(ThemeSettingKey) ? values[ThemeSettingKey] : null;
-                _theme = value is int ? (int)value : 0;
+                _theme = values.ContainsKey(ThemeSettingKey) && values[ThemeSettingKey] is int theme ? theme : 0;
             }
             catch (Exception)
             {

@@ -184,8 +184,7 @@ namespace Quavefen
                 return;
             }
 
-            var t = _transitions;
-            rootFrame.ContentTransitions = t ?? new TransitionCollection() { new NavigationThemeTransition() };
+            rootFrame.ContentTransitions = _transitions ?? new TransitionCollection() { new NavigationThemeTransition() };
             rootFrame.Navigated -= this.RootFrame_FirstNavigated;
         }
 
@@ -361,15 +360,12 @@ namespace Quavefen
                     ShareQuavefenLibs().SearchDic(wordinput, results, sugResults);
                     if (sugResults.Count > 0)
                     {
-                        items.AddRange(sugResults.Select((item) =>
-                        {
-                            return new { item, itemType = item.RecordType };
-                        }).Select(pair => new SearchItemViewModel()
+                        items.AddRange(sugResults.Select(item => new SearchItemViewModel()
                         {
                             TaskFlag = TaskId,
-                            DbIndex = pair.item,
+                            DbIndex = item,
                             ShowDesc = AppSettings.ShowSimpleExpAtList,
-                            ItemType = pair.itemType,
+                            ItemType = item.RecordType,
                             IsSugWord = true,
                             Callback = callback
                         }));
@@ -383,15 +379,12 @@ namespace Quavefen
             catch (Exception)
             {
             }
-            items.AddRange(results.Select((item) =>
-            {
-                return new { item, itemType = item.RecordType };
-            }).Select(pair => new SearchItemViewModel()
+            items.AddRange(results.Select(item => new SearchItemViewModel()
             {
                 TaskFlag = TaskId,
-                DbIndex = pair.item,
+                DbIndex = item,
                 ShowDesc = AppSettings.ShowSimpleExpAtList,
-                ItemType = pair.itemType,
+                ItemType = item.RecordType,
                 IsSugWord = false,
                 Callback = callback
             }));

@@ -193,8 +193,7 @@ namespace Quavefen
 
         void StartQueryWordAction()
         {
-            var sender = this.WordBox;
-            var word = sender.Text;
+            var word = WordBox.Text;
             // A query of only whitespace is treated like an empty box and shows the history
             // instead.
             if (word.Trim().Length == 0)
@@ -561,8 +560,7 @@ namespace Quavefen
                         break;
                 }
                 // The source language is passed as "auto".
-                var translationResult = await App.ShareQuavefenLibs().GetTranslation(sendStr, "auto", langStr, "123");
-                var translation = translationResult;
+                var translation = await App.ShareQuavefenLibs().GetTranslation(sendStr, "auto", langStr, "123");
                 App.WpLog(translation.Result);
                 TranslateResultBox.Text = translation.Result;
             }
@@ -575,10 +573,9 @@ namespace Quavefen
         async private void Translate_Button_SpeakAction_OnClick(object sender, RoutedEventArgs e)
         {
             var button = sender as Button;
-            var text = "";
             // The button beside the input speaks the input text; the other button speaks the
             // result.
-            text = Equals(button, TranslateButton) ? TranslateBox.Text : TranslateResultBox.Text;
+            var text = Equals(button, TranslateButton) ? TranslateBox.Text : TranslateResultBox.Text;
             if (string.IsNullOrEmpty(text))
             {
                 return;
@@ -644,8 +641,8 @@ namespace Quavefen
             // If the picker is dismissed (-1) or the same entry is picked, nothing is saved and no
             // new translation starts.
             if (selectedIndex == -1 || lastIndex == selectedIndex) return;
-            ((Button)button).Content = ((List<string>)pickerSource)[selectedIndex];
-            ((Button)button).Tag = selectedIndex;
+            button.Content = ((List<string>)pickerSource)[selectedIndex];
+            button.Tag = selectedIndex;
             if (Equals(button, TranslateTypeButton))
             {
                 // Saved under "TranslateType", which the translate pivot reads back when it is
@@ -952,7 +949,7 @@ namespace Quavefen
                 // UpdateDialogLoginButonEnableAction once the fields are valid.
                 _loginDialog = new ContentDialog
                         {
-                            ContentTemplate = (DataTemplate)LoginDialogTemplate,
+                            ContentTemplate = LoginDialogTemplate,
                             PrimaryButtonText = LocalizedStrings.SettingLoginButton,
                             IsPrimaryButtonEnabled = false,
                             FullSizeDesired = true,
@@ -963,7 +960,7 @@ namespace Quavefen
             {
                 _loginDialog = new ContentDialog
                         {
-                            ContentTemplate = (DataTemplate)RegisterDialogTemplate,
+                            ContentTemplate = RegisterDialogTemplate,
                             PrimaryButtonText = LocalizedStrings.SettingRegisterButton,
                             IsPrimaryButtonEnabled = false,
                             FullSizeDesired = true,
@@ -1022,7 +1019,7 @@ namespace Quavefen
             // Otherwise the register form goes back to the login form instead of closing.
             if (!Equals(sender.PrimaryButtonText, LocalizedStrings.SettingRegisterButton)) return;
             args.Cancel = true;
-            sender.ContentTemplate = (DataTemplate)LoginDialogTemplate;
+            sender.ContentTemplate = LoginDialogTemplate;
             // The button text is cleared now and set to the login text in a later UI pass.
             sender.ClearValue(ContentDialog.PrimaryButtonTextProperty);
             sender.PrimaryButtonText = string.Empty;
@@ -1048,13 +1045,13 @@ namespace Quavefen
 
         private void RegisterHyperlinkButton_OnClick(object sender, RoutedEventArgs e)
         {
-            _loginDialog.ContentTemplate = (DataTemplate)RegisterDialogTemplate;
+            _loginDialog.ContentTemplate = RegisterDialogTemplate;
             _loginDialog.PrimaryButtonText = LocalizedStrings.SettingRegisterButton;
         }
 
         private void LoginHyperlinkButton_OnClick(object sender, RoutedEventArgs e)
         {
-            _loginDialog.ContentTemplate = (DataTemplate)LoginDialogTemplate;
+            _loginDialog.ContentTemplate = LoginDialogTemplate;
             _loginDialog.PrimaryButtonText = LocalizedStrings.SettingLoginButton;
         }
 

@@ -257,8 +257,7 @@ namespace Quavefen.Pages
 
             this.LogoutPanel.Visibility = Visibility.Collapsed;
             App.SaveSettings("last_sync_time", null);
-            var appData = ApplicationData.Current;
-            var settings = appData.LocalSettings;
+            var settings = ApplicationData.Current.LocalSettings;
             settings.Values.Remove("account");
             settings.Values.Remove("expirein");
             settings.Values.Remove("userid");

@@ -77,7 +77,7 @@ namespace Quavefen.Pages
 
             if (_currentType == QuavefenConstants.IntentType.StudyCategoryNote)
             {
-                ListView.ItemTemplate = (DataTemplate)NoteDataTemplate;
+                ListView.ItemTemplate = NoteDataTemplate;
                 var localSettings = ApplicationData.Current;
                 if (localSettings.LocalSettings.Values["note_list_order_type"] == null)
                 {
@@ -90,9 +90,8 @@ namespace Quavefen.Pages
             }
             else
             {
-                Object myCategoryId = dictionary["studyCategory_id"];
-                _currentCategoryId = long.Parse(myCategoryId.ToString());
-                ListView.ItemTemplate = (DataTemplate)StudyWorDataTemplate;
+                _currentCategoryId = long.Parse(dictionary["studyCategory_id"].ToString());
+                ListView.ItemTemplate = StudyWorDataTemplate;
                 var localSettings = ApplicationData.Current;
                 var bytype = _currentType == QuavefenConstants.IntentType.StudyCategoryQueryHistory ? "history_list_order_type" : "word_list_order_type";
                 if (localSettings.LocalSettings.Values[bytype] == null)
@@ -159,8 +158,7 @@ namespace Quavefen.Pages
                             App.ShareQuavefenLibs().GetStudySections(QuavefenConstants.CusListTypeAnnotation, sortType, 0, tempSections, tempLists);
                             App.WpLog(tempLists.Count);
                             var tempList = new List<StudyWordGroup<StudyGroupItemModel>>();
-                            var countx = tempLists.Count;
-                            App.WpLog(countx.ToString());
+                            App.WpLog(tempLists.Count.ToString());
                             for (var i = 0; i < tempSections.Count; i++)
                             {
                                 var section = new StudyWordGroup<StudyGroupItemModel>
@@ -210,8 +208,7 @@ namespace Quavefen.Pages
 
                         var tempList = new List<StudyWordGroup<StudyGroupItemModel>>();
 
-                        var countx = lists.Count;
-                        App.WpLog(countx.ToString());
+                        App.WpLog(lists.Count.ToString());
 
                         // The library fills the section keys and the item lists in parallel, so
                         // index i in dicDbIndex matches index i in lists.
@@ -254,8 +251,7 @@ namespace Quavefen.Pages
                         var tempLists = new List<IList<EuCustomizeListItem>>();
                         App.ShareQuavefenLibs().GetStudySections(QuavefenConstants.CusListTypeHistory, sortType, _currentCategoryId, tempSections, tempLists);
                         var tempList = new List<StudyWordGroup<StudyGroupItemModel>>();
-                        var countx = tempLists.Count;
-                        App.WpLog(countx.ToString());
+                        App.WpLog(tempLists.Count.ToString());
                         for (var i = 0; i < tempSections.Count; i++)
                         {
                             var section = new StudyWordGroup<StudyGroupItemModel>
@@ -845,8 +841,7 @@ namespace Quavefen.Pages
                 if (_lastSortType == -1)
                     _lastSortType = 0;
 
-                ListPickerFlyout lpf;
-                lpf = new ListPickerFlyout { ItemTemplate = SortTypeTemplate, ItemsSource = pickerSource };
+                var lpf = new ListPickerFlyout { ItemTemplate = SortTypeTemplate, ItemsSource = pickerSource };
                 // The current sort is set on open so the picker highlights the active choice.
                 EventHandler<Object> opened = (o, o1) => lpf.SelectedIndex = _lastSortType;
                 lpf.Opened += opened;

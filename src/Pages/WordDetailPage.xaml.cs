@@ -181,8 +181,7 @@ namespace Quavefen.Pages
             {
                 HardwareButtons.BackPressed += HardwareButtons_BackPressed;
             }
-            var dispInfo = DisplayInformation.GetForCurrentView();
-            dispInfo.OrientationChanged += OnOrientationChanged;
+            DisplayInformation.GetForCurrentView().OrientationChanged += OnOrientationChanged;
 
             TransitionStoryboardState();
         }
@@ -194,8 +193,7 @@ namespace Quavefen.Pages
             {
                 HardwareButtons.BackPressed -= HardwareButtons_BackPressed;
             }
-            var dispInfo = DisplayInformation.GetForCurrentView();
-            dispInfo.OrientationChanged -= OnOrientationChanged;
+            DisplayInformation.GetForCurrentView().OrientationChanged -= OnOrientationChanged;
             DismissSimpleExpPopUpAction();
         }
 
@@ -766,9 +764,8 @@ namespace Quavefen.Pages
                 return;
             }
             // 3, 到达最前面
-            id = (objArray1.Count - 1);
-            var x = objArray1.ToArray()[id];
-            _currentEuDbIndex = x.DbIndex;
+            id = objArray1.Count - 1;
+            _currentEuDbIndex = objArray1.ToArray()[id].DbIndex;
             ReloadPage();
             _index = id;
             return;
@@ -792,7 +789,7 @@ namespace Quavefen.Pages
                 return;
             }
             // 2, 点击向后按钮
-            var id = (_index + 1);
+            var id = _index + 1;
             if (id < objArray1.Count)
             {
                 var item = objArray1.ToArray()[id];
@@ -802,9 +799,8 @@ namespace Quavefen.Pages
                 return;
             }
             // 4, 到达末尾时，返到起始位置
-            id = (0);
-            var x = objArray1.ToArray()[id];
-            _currentEuDbIndex = x.DbIndex;
+            id = 0;
+            _currentEuDbIndex = objArray1.ToArray()[id].DbIndex;
             ReloadPage();
             _index = id;
             return;
@@ -852,8 +848,7 @@ namespace Quavefen.Pages
 
             if (tempItem != null)
             {
-                var dbIndex = tempItem.DbIdx;
-                _currentEuDbIndex = dbIndex;
+                _currentEuDbIndex = tempItem.DbIdx;
                 _groupKey = GroupKeyOf(safeList, tempItem);
             }
         }
@@ -913,8 +908,7 @@ namespace Quavefen.Pages
             {
                 return;
             }
-            var dbIndex = tempItem.DbIdx;
-            _currentEuDbIndex = dbIndex;
+            _currentEuDbIndex = tempItem.DbIdx;
             _groupKey = GroupKeyOf(safeList, tempItem);
         }
 

@@ -51,8 +51,7 @@ namespace Quavefen.QuavefenApi
                         {
                             try
                             {
-                                var current = value;
-                                var jo = current.GetObject();
+                                var jo = value.GetObject();
                                 var thisInfo = new QuaveFenInfo
                                 {
                                     DicId = (int)jo.GetNamedNumber("dict_id"),
@@ -64,7 +63,7 @@ namespace Quavefen.QuavefenApi
                                     DicType = (int)jo.GetNamedNumber("type"),
                                     DicPath =
                                         $"http://api.dictservice.example/api/v2/dictlib/download?dict_id={jo.GetNamedNumber("dict_id")}",
-                                    FileSize = QuavefenUiHelper.FileSizeToStr((double)jo.GetNamedNumber("file_size")),
+                                    FileSize = QuavefenUiHelper.FileSizeToStr(jo.GetNamedNumber("file_size")),
                                     IsOnlineDict =
                                         jo.GetNamedString("category") ==
                                         LocalizedStrings.GetText("DictManage_Info_Online")
@@ -140,11 +139,10 @@ namespace Quavefen.QuavefenApi
                     {
                         foreach (var value in jsonArray)
                         {
-                            var current = value;
                             QuaveFenInfo thisInfo;
                             try
                             {
-                                var jo = current.GetObject();
+                                var jo = value.GetObject();
                                 thisInfo = new QuaveFenInfo
                                 {
                                     DicId = (int)jo.GetNamedNumber("id"),
@@ -201,8 +199,7 @@ namespace Quavefen.QuavefenApi
                     "&password=" + WebUtility.UrlEncode(pwd) + "&client=windows_phone&ver=1&productid=23&appid=" +
                     QuavefenSetting.WP_Product_Id;
                 var uri = new Uri(fullPath);
-                var retobj = await QuavefenHttpApi.GetAsyncTask(uri);
-                var ret = retobj;
+                var ret = await QuavefenHttpApi.GetAsyncTask(uri);
                 if (string.IsNullOrEmpty(ret))
                 {
                     doneDelegate(false);

@@ -89,9 +89,7 @@ namespace Quavefen.Support
         {
             try
             {
-                var localSettings = ApplicationData.Current;
-
-                 _isolatedStore = localSettings.LocalSettings;
+                _isolatedStore = ApplicationData.Current.LocalSettings;
             }
 
             catch (Exception)
@@ -167,7 +165,7 @@ namespace Quavefen.Support
                 // The unboxing cast needs the stored object to be exactly valueType. For example,
                 // reading a key written as an int with a bool default throws InvalidCastException,
                 // so each key must always be written and read with one type.
-                value = (valueType)(_isolatedStore.Values[Key]);
+                value = (valueType)_isolatedStore.Values[Key];
             }
             else
             {
@@ -235,8 +233,7 @@ namespace Quavefen.Support
         /// </summary>
         public string DetailFontSize()
         {
-            int index = DetailPageFontSize;
-            return MappingFont[index];
+            return MappingFont[DetailPageFontSize];
         }
 
 

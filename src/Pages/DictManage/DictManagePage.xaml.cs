@@ -114,9 +114,7 @@ namespace Quavefen.Pages.DictManage
         private void TransitionStoryboardState()
         {
             string newState = null;
-            DisplayOrientations orienatation = DisplayInformation.GetForCurrentView().CurrentOrientation;
-
-            switch (orienatation)
+            switch (DisplayInformation.GetForCurrentView().CurrentOrientation)
             {
                 case DisplayOrientations.Portrait:
                 case DisplayOrientations.PortraitFlipped:
@@ -304,8 +302,7 @@ namespace Quavefen.Pages.DictManage
                         LocalDictListView.ItemsSource = null;
                         SpeechDictListView.ItemsSource = null;
                         LoadingPanel.Visibility = Visibility.Visible;
-                        var filesFolderIReadOnlyList = await dir.GetFilesAsync();
-                        IReadOnlyList<StorageFile> filesFolderList = filesFolderIReadOnlyList;
+                        IReadOnlyList<StorageFile> filesFolderList = await dir.GetFilesAsync();
                         var targetFolder = ApplicationData.Current.LocalFolder;
                         foreach (var file in filesFolderList)
                         {

@@ -134,8 +134,7 @@ namespace Quavefen.Support.UI
 
             }
 
-            var val = (bool)value;
-            return val ? Visibility.Visible : Visibility.Collapsed;
+            return (bool)value ? Visibility.Visible : Visibility.Collapsed;
         }
 
 
@@ -143,8 +142,7 @@ namespace Quavefen.Support.UI
         public object ConvertBack(object value, Type targetType, object parameter, string language)
         {
             // Any Visibility other than Visible converts back to false.
-            Visibility v = (Visibility)value;
-            return v == Visibility.Visible;
+            return (Visibility)value == Visibility.Visible;
         }
 
     }

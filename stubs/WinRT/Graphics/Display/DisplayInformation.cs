@@ -27,7 +27,7 @@ namespace Windows.Graphics.Display
         // Turns the phone a quarter: portrait to landscape or back, when the app allows it.
         internal bool Rotate()
         {
-            var allowed = AutoRotationPreferences == DisplayOrientations.None ? (DisplayOrientations)15 : AutoRotationPreferences;
+            var allowed = AutoRotationPreferences == DisplayOrientations.None ? DisplayOrientations.Landscape | DisplayOrientations.Portrait | DisplayOrientations.LandscapeFlipped | DisplayOrientations.PortraitFlipped : AutoRotationPreferences;
             var landscape = (CurrentOrientation & (DisplayOrientations.Portrait | DisplayOrientations.PortraitFlipped)) != 0;
             var choices = landscape ? new[] { DisplayOrientations.Landscape, DisplayOrientations.LandscapeFlipped } : new[] { DisplayOrientations.Portrait, DisplayOrientations.PortraitFlipped };
             var next = choices.FirstOrDefault(o => (allowed & o) != 0);
