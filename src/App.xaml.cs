@@ -395,8 +395,8 @@ namespace Quavefen
         {
             try
             {
-                var localSettings = ApplicationData.Current;
-                localSettings.LocalSettings.Values[key] = value;
+                var localSettings = ApplicationData.Current.LocalSettings;
+                localSettings.Values[key] = value;
                 return true;
             }
             catch
@@ -409,9 +409,9 @@ namespace Quavefen
         {
             try
             {
-                var localSettings = ApplicationData.Current;
-                if (localSettings.LocalSettings.Values[key] != null)
-                    return localSettings.LocalSettings.Values[key].ToString();
+                var localSettings = ApplicationData.Current.LocalSettings;
+                if (localSettings.Values[key] != null)
+                    return localSettings.Values[key].ToString();
                 else
                     return null;
             }
@@ -425,8 +425,8 @@ namespace Quavefen
         {
             try
             {
-                var localSettings = ApplicationData.Current;
-                localSettings.LocalSettings.Values[key] = null;
+                var localSettings = ApplicationData.Current.LocalSettings;
+                localSettings.Values[key] = null;
             }
             catch
             {

@@ -1304,12 +1304,12 @@ namespace Quavefen
         /// <summary>
         /// 为了解决国际化语言切换方法：当 resource language file 内存在语言资源项  优先取国际化语言文件内容 否则 取常驻文件 
         /// </summary>
-        public static string GetText(string p)
+        public static string GetText(string key)
         {
             // Any key present in the override file with non-empty text is returned as it is. For
             // example, if "Toast_Sync_Fail" has text there, that text is shown. If it is missing
             // or empty, the default resource is used instead.
-            string resultString = ResourceLoaderLanguage.GetString(p);
+            string resultString = ResourceLoaderLanguage.GetString(key);
             // An empty string is treated the same as a missing entry. Because of this, the
             // override file cannot blank out a default string.
             if (!string.IsNullOrEmpty(resultString))
@@ -1318,7 +1318,7 @@ namespace Quavefen
             }
             // When neither file has the key, whatever ResourceLoader.GetString returns is passed
             // straight back to the caller.
-            return ResourceLoader.GetString(p);
+            return ResourceLoader.GetString(key);
         }
 
         #endregion

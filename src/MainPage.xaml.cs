@@ -168,19 +168,19 @@ namespace Quavefen
         private void SearchWordTextBox_TextChanged(object sender, TextChangedEventArgs e)
         {
             // Text becomes an empty string when the box is cleared, so Length is safe here.
-            var textBox = WordBox.Text;
-            if (textBox.Length == 0)
+            var text = WordBox.Text;
+            if (text.Length == 0)
             {
                 // Restore the foreground captured in the constructor once the box is emptied.
                 this.WordBox.Foreground = _inputColor;
             }
             // Skip the query when the text equals the last text handled, for example when the same
             // value is assigned again.
-            if (_lastWord == textBox)
+            if (_lastWord == text)
             {
                 return;
             }
-            _lastWord = textBox;
+            _lastWord = text;
 
             StartQueryWordAction();
         }
@@ -837,13 +837,13 @@ namespace Quavefen
                     break;
                 case 2:
 
-                    var localSettings = ApplicationData.Current;
+                    var localSettings = ApplicationData.Current.LocalSettings;
                     // The stored type defaults to 0 when it is missing, and -1 is read as 0.
-                    if (localSettings.LocalSettings.Values["TranslateType"] == null)
+                    if (localSettings.Values["TranslateType"] == null)
                     {
-                        localSettings.LocalSettings.Values["TranslateType"] = 0;
+                        localSettings.Values["TranslateType"] = 0;
                     }
-                    var index1 = (int)localSettings.LocalSettings.Values["TranslateType"] == -1 ? 0 : (int)localSettings.LocalSettings.Values["TranslateType"];
+                    var translateType = (int)localSettings.Values["TranslateType"] == -1 ? 0 : (int)localSettings.Values["TranslateType"];
                     // The button is filled only the first time, so a choice made later in the
                     // picker is not overwritten.
                     if (TranslateTypeButton.Content == null)
@@ -854,8 +854,8 @@ namespace Quavefen
                             QuavefenResourcesHelper.GetText("Translate_type_two"),
                             QuavefenResourcesHelper.GetText("Translate_type_three")
                         };
-                        TranslateTypeButton.Content = source[index1];
-                        TranslateTypeButton.Tag = index1;
+                        TranslateTypeButton.Content = source[translateType];
+                        TranslateTypeButton.Tag = translateType;
                     }
 
 

@@ -206,7 +206,7 @@ namespace Quavefen.Pages
                 response.EnsureSuccessStatusCode();
                 if (response.IsSuccessStatusCode)
                 {
-                    string con = "";
+                    string body = "";
                     using (Stream d = await response.Content.ReadAsStreamAsync())
                     using (StreamReader sr = new StreamReader(d))
                     {
@@ -214,19 +214,19 @@ namespace Quavefen.Pages
                         {
                             // Concatenates lines without separators; this suits a JSON body, where
                             // line breaks carry no meaning.
-                            con += sr.ReadLine();
+                            body += sr.ReadLine();
                         }
                     }
 
                     // Deserializing into string values requires every field in the response to be a
                     // JSON string; the indexers throw if access_token or uid is absent.
-                    var conDic = JsonConvert.DeserializeObject<Dictionary<string, string>>(con);
+                    var bodyValues = JsonConvert.DeserializeObject<Dictionary<string, string>>(body);
 
                     var queryUris = new List<KeyValuePair<string, string>>
                     {
-                        new KeyValuePair<string, string>("openid_accesstoken", conDic["access_token"]),
+                        new KeyValuePair<string, string>("openid_accesstoken", bodyValues["access_token"]),
                         new KeyValuePair<string, string>("openid_type", "weibo"),
-                        new KeyValuePair<string, string>("openid", conDic["uid"])
+                        new KeyValuePair<string, string>("openid", bodyValues["uid"])
                     };
                     LoginAction(queryUris);
                 }
@@ -243,9 +243,9 @@ namespace Quavefen.Pages
             // The state here is a fixed literal, separate from the random state checked on the
             // redirect.
             const string uri = "https://graph.qq.com/oauth2.0/token?grant_type=authorization_code&client_id={0}&client_secret={1}&code={2}&state=quavefen&redirect_uri=http://www.dict-site.example";
-            var comUri = string.Format(uri,
+            var tokenUri = string.Format(uri,
                 QuavefenConstants.OAUTH_QQ_AppKey, QuavefenConstants.OAUTH_QQ_AppSecret, code);
-            var tokenStr = await QuavefenHttpApi.GetAsyncTask(new Uri(comUri));
+            var tokenStr = await QuavefenHttpApi.GetAsyncTask(new Uri(tokenUri));
             //成功返回：
             //access_token=FE04********************CCE2&expires_in=7776000&refresh_token=88E4************************BE14
             App.WpLog(tokenStr == null ? "Token response: null" : "Token response received");
@@ -265,8 +265,8 @@ namespace Quavefen.Pages
             // Takes exactly 32 characters after "access_token=" (13 characters), so it assumes a
             // fixed-length token; a shorter remainder throws ArgumentOutOfRangeException, and a
             // longer token is cut off.
-            string ac = tokenStr.Substring(index + 13, 32);
-            var openidUri = string.Format("https://graph.qq.com/oauth2.0/me?access_token={0}", ac);
+            string accessToken = tokenStr.Substring(index + 13, 32);
+            var openidUri = string.Format("https://graph.qq.com/oauth2.0/me?access_token={0}", accessToken);
             var jsonRs = await QuavefenHttpApi.GetAsyncTask(new Uri(openidUri));
             if (jsonRs == null)
             {
@@ -283,7 +283,7 @@ namespace Quavefen.Pages
             string openid = jsonRs.Substring(openidInex + 9, 32);
             var queryUris = new List<KeyValuePair<string, string>>
             {
-                new KeyValuePair<string, string>("openid_accesstoken", ac),
+                new KeyValuePair<string, string>("openid_accesstoken", accessToken),
                 new KeyValuePair<string, string>("openid_type", "qq"),
                 new KeyValuePair<string, string>("openid", openid)
             };
@@ -293,7 +293,7 @@ namespace Quavefen.Pages
         private void LoginAction(IEnumerable<KeyValuePair<string, string>> aPairs)
         {
             ProgressBar.Visibility = Visibility.Visible;
-            QuavefenHttpApi.RequestDoneDelegate cb = async loginResult =>
+            QuavefenHttpApi.RequestDoneDelegate loginCallback = async loginResult =>
             {
                 await Dispatcher.RunAsync(
                         CoreDispatcherPriority.Normal,
@@ -321,7 +321,7 @@ namespace Quavefen.Pages
                         });
             };
 
-            QuavefenHttpApi.LoginWithOpenIdJson(aPairs, cb);
+            QuavefenHttpApi.LoginWithOpenIdJson(aPairs, loginCallback);
         }
     }
 }

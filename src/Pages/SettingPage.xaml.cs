@@ -213,7 +213,7 @@ namespace Quavefen.Pages
                 return;
             }
             LoginNotExistPanel.IsTapEnabled = false;
-            App.LoginCallbackEventHandler t = success =>
+            App.LoginCallbackEventHandler loginCallback = success =>
             {
                 this.ProgressBar.Visibility = Visibility.Collapsed;
                 //登陆成功，提示用户可以进行同步了
@@ -234,7 +234,7 @@ namespace Quavefen.Pages
                     VerifyLicensePackage("");
                 }
             };
-            LoginEventHandler(isLogin, this.ProgressBar, t);
+            LoginEventHandler(isLogin, this.ProgressBar, loginCallback);
         }
 
         private async void Button_Logout_Click(object sender, RoutedEventArgs e)

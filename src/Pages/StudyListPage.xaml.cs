@@ -78,29 +78,29 @@ namespace Quavefen.Pages
             if (_currentType == QuavefenConstants.IntentType.StudyCategoryNote)
             {
                 ListView.ItemTemplate = NoteDataTemplate;
-                var localSettings = ApplicationData.Current;
-                if (localSettings.LocalSettings.Values["note_list_order_type"] == null)
+                var localSettings = ApplicationData.Current.LocalSettings;
+                if (localSettings.Values["note_list_order_type"] == null)
                 {
-                    localSettings.LocalSettings.Values["note_list_order_type"] = 0;// 0按时间排序1按字母
+                    localSettings.Values["note_list_order_type"] = 0;// 0按时间排序1按字母
                 }
 
                 // A stored -1 is treated as 0, time order, so the first load never asks for an
                 // unset sort type.
-                sortType = (int)localSettings.LocalSettings.Values["note_list_order_type"] == -1 ? 0 : (int)localSettings.LocalSettings.Values["note_list_order_type"];
+                sortType = (int)localSettings.Values["note_list_order_type"] == -1 ? 0 : (int)localSettings.Values["note_list_order_type"];
             }
             else
             {
                 _currentCategoryId = long.Parse(dictionary["studyCategory_id"].ToString());
                 ListView.ItemTemplate = StudyWorDataTemplate;
-                var localSettings = ApplicationData.Current;
+                var localSettings = ApplicationData.Current.LocalSettings;
                 var bytype = _currentType == QuavefenConstants.IntentType.StudyCategoryQueryHistory ? "history_list_order_type" : "word_list_order_type";
-                if (localSettings.LocalSettings.Values[bytype] == null)
+                if (localSettings.Values[bytype] == null)
                 {
-                    localSettings.LocalSettings.Values[bytype] = 0; // 0按时间排序1按字母
+                    localSettings.Values[bytype] = 0; // 0按时间排序1按字母
                 }
                 // Study words and query history keep separate sort settings, and both use 0 when
                 // unset or -1. The first use writes 0 so the cast below always finds an int.
-                sortType = (int)localSettings.LocalSettings.Values[bytype] == -1 ? 0 : (int)localSettings.LocalSettings.Values[bytype];
+                sortType = (int)localSettings.Values[bytype] == -1 ? 0 : (int)localSettings.Values[bytype];
             }
 
             LoadListViewDataAction(sortType);
@@ -136,13 +136,13 @@ namespace Quavefen.Pages
                 }
             });
 
-            Action myDele = null;
-            Action feveriteDele = null;
-            Action hisDele = null;
+            Action loadNotes = null;
+            Action loadStudyWords = null;
+            Action loadHistory = null;
             switch (_currentType)
             {
                 case QuavefenConstants.IntentType.StudyCategoryNote:
-                    myDele = async () =>
+                    loadNotes = async () =>
                     {
                         try
                         {
@@ -166,7 +166,7 @@ namespace Quavefen.Pages
                                     Key = tempSections[i]
                                 };
                                 var tempData = tempLists[i];
-                                var sectionData = tempData.Select(section1 => new StudyGroupItemModel { Customize = section1, MenuCallback = this }).ToList();
+                                var sectionData = tempData.Select(item => new StudyGroupItemModel { Customize = item, MenuCallback = this }).ToList();
                                 section.AddRange(sectionData);
                                 tempList.Add(section);
                             }
@@ -196,30 +196,30 @@ namespace Quavefen.Pages
                             App.WpLog(exception);
                         }
                     };
-                    var tmpTask1 = new Task(myDele);
+                    var tmpTask1 = new Task(loadNotes);
                     tmpTask1.Start();
                     break;
                 case QuavefenConstants.IntentType.StudyCategoryStudyWord:
-                    feveriteDele = async () =>
+                    loadStudyWords = async () =>
                     {
-                        var dicDbIndex = new List<string>();
+                        var tempSections = new List<string>();
                         var lists = new List<IList<EuCustomizeListItem>>();
-                        App.ShareQuavefenLibs().GetStudySections(QuavefenConstants.CusListTypeStudyRate, sortType, _currentCategoryId, dicDbIndex, lists);
+                        App.ShareQuavefenLibs().GetStudySections(QuavefenConstants.CusListTypeStudyRate, sortType, _currentCategoryId, tempSections, lists);
 
                         var tempList = new List<StudyWordGroup<StudyGroupItemModel>>();
 
                         App.WpLog(lists.Count.ToString());
 
                         // The library fills the section keys and the item lists in parallel, so
-                        // index i in dicDbIndex matches index i in lists.
-                        for (var i = 0; i < dicDbIndex.Count; i++)
+                        // index i in tempSections matches index i in lists.
+                        for (var i = 0; i < tempSections.Count; i++)
                         {
                             var section = new StudyWordGroup<StudyGroupItemModel>
                             {
-                                Key = dicDbIndex[i]
+                                Key = tempSections[i]
                             };
                             var tempData = lists[i];
-                            var sectionData = tempData.Select(section1 => new StudyGroupItemModel { Customize = section1, MenuCallback = this }).ToList();
+                            var sectionData = tempData.Select(item => new StudyGroupItemModel { Customize = item, MenuCallback = this }).ToList();
                             section.AddRange(sectionData);
                             tempList.Add(section);
                         }
@@ -241,11 +241,11 @@ namespace Quavefen.Pages
                         });
                     };
 
-                    var tmpTask = new Task(feveriteDele);
+                    var tmpTask = new Task(loadStudyWords);
                     tmpTask.Start();
                     break;
                 case QuavefenConstants.IntentType.StudyCategoryQueryHistory:
-                    hisDele = async () =>
+                    loadHistory = async () =>
                     {
                         var tempSections = new List<string>();
                         var tempLists = new List<IList<EuCustomizeListItem>>();
@@ -259,7 +259,7 @@ namespace Quavefen.Pages
                                 Key = tempSections[i]
                             };
                             var tempData = tempLists[i];
-                            var sectionData = tempData.Select(section1 => new StudyGroupItemModel { Customize = section1, MenuCallback = this }).ToList();
+                            var sectionData = tempData.Select(item => new StudyGroupItemModel { Customize = item, MenuCallback = this }).ToList();
                             section.AddRange(sectionData);
                             tempList.Add(section);
                         }
@@ -280,7 +280,7 @@ namespace Quavefen.Pages
                             }
                         });
                     };
-                    var tmpTask2 = new Task(hisDele);
+                    var tmpTask2 = new Task(loadHistory);
                     tmpTask2.Start();
                     break;
             }
@@ -310,17 +310,17 @@ namespace Quavefen.Pages
                         bool found = false;
                         string keyName = null;
 
-                        foreach (var word in tmpList)
+                        foreach (var group in tmpList)
                         {
                             // The item's group key is found by matching DbIdx, not by reference,
                             // so a copy of the same entry still locates its group. keyName stays
                             // null if no group holds the item.
-                            if (word.Cast<StudyGroupItemModel>().Any(studyWord => Equals(studyWord.Customize.DbIdx, item.Customize.DbIdx)))
+                            if (group.Cast<StudyGroupItemModel>().Any(studyWord => Equals(studyWord.Customize.DbIdx, item.Customize.DbIdx)))
                             {
                                 found = true;
                             }
                             if (!found) continue;
-                            keyName = (string)word.Key;
+                            keyName = (string)group.Key;
                             break;
                         }
                         var intentParams = new Dictionary<string, object>
@@ -342,19 +342,19 @@ namespace Quavefen.Pages
                     {
                         var item = (StudyGroupItemModel)e.ClickedItem;
                         if (item == null) break;
-                        var noteList = App.ViewModel.WordBookList;
-                        IList<StudyWordGroup<StudyGroupItemModel>> tmpList = noteList ?? noteList.ToList();
+                        var wordBookList = App.ViewModel.WordBookList;
+                        IList<StudyWordGroup<StudyGroupItemModel>> tmpList = wordBookList ?? wordBookList.ToList();
                         bool found = false;
                         string keyName = null;
 
-                        foreach (var word in tmpList)
+                        foreach (var group in tmpList)
                         {
-                            if (word.Cast<StudyGroupItemModel>().Any(studyWord => Equals(studyWord.Customize.DbIdx, item.Customize.DbIdx)))
+                            if (group.Cast<StudyGroupItemModel>().Any(studyWord => Equals(studyWord.Customize.DbIdx, item.Customize.DbIdx)))
                             {
                                 found = true;
                             }
                             if (!found) continue;
-                            keyName = (string)word.Key;
+                            keyName = (string)group.Key;
                             break;
                         }
                         var intentParams = new Dictionary<string, object>
@@ -554,7 +554,7 @@ namespace Quavefen.Pages
         {
             try
             {
-                // The entry is kept in a field because PickerConfirmedEventArgs reads it later to
+                // The entry is kept in a field because EditNotePicker_OnConfirmed reads it later to
                 // know which note to save. Only one note edit can be in progress at a time.
                 _editEuDbIndex = dbIndex;
                 if (_editEuDbIndex != null)
@@ -594,7 +594,7 @@ namespace Quavefen.Pages
                     flyout.ConfirmationButtonsVisible = true;
 
                     //事件处理
-                    TypedEventHandler<PickerFlyout, PickerConfirmedEventArgs> confirmedAction = PickerConfirmedEventArgs;
+                    TypedEventHandler<PickerFlyout, PickerConfirmedEventArgs> confirmedAction = EditNotePicker_OnConfirmed;
                     // The handler is removed after ShowAtAsync returns, so a flyout used again
                     // would not save twice.
                     flyout.Confirmed += confirmedAction;
@@ -611,16 +611,16 @@ namespace Quavefen.Pages
             }
         }
 
-        private void PickerConfirmedEventArgs(PickerFlyout sender, PickerConfirmedEventArgs args)
+        private void EditNotePicker_OnConfirmed(PickerFlyout sender, PickerConfirmedEventArgs args)
         {
-            var result = sender.Content as Grid;
-            if (result == null) return;
+            var grid = sender.Content as Grid;
+            if (grid == null) return;
             // This relies on the build order in ShowEditNotePickerAction: child 0 is the title and
             // child 1 is the input box.
-            var textContent = result.Children[1] as TextBox;
-            if (textContent != null)
+            var inputBox = grid.Children[1] as TextBox;
+            if (inputBox != null)
             {
-                var content = QuavefenUiHelper.NoteDecodeOrEnCode(textContent.Text, false);
+                var content = QuavefenUiHelper.NoteDecodeOrEnCode(inputBox.Text, false);
                 // The note is saved to the library first. Then every shown item with the same
                 // DbIdx gets the new text, so the list matches without a reload.
                 App.ShareQuavefenLibs().AddAnnoNote(_editEuDbIndex, content);

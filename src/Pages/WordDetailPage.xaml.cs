@@ -37,7 +37,7 @@ namespace Quavefen.Pages
     public sealed partial class WordDetailPage : Page
     {
         private EuDBIndex _currentEuDbIndex;
-        private EuDBIndex _mLastEuDbIndex;
+        private EuDBIndex _lastEuDbIndex;
         private QuavefenConstants.IntentType _sourceType;
         private string _groupKey;
         private int _index; //在该word的中的序号
@@ -366,7 +366,7 @@ namespace Quavefen.Pages
                 if (_currentEuDbIndex.ScrollPosY != 0)
                 {
                     await ExpWebView.InvokeScriptAsync("restoreLastPostionY", new string[] { _currentEuDbIndex.ScrollPosY + "" });
-                    _mLastEuDbIndex.ScrollPosY = 0;
+                    _lastEuDbIndex.ScrollPosY = 0;
                 }
             }
             catch (Exception ex)
@@ -393,10 +393,10 @@ namespace Quavefen.Pages
                     {
                         lastY = int.Parse(value);
                     }
-                    _mLastEuDbIndex.ScrollPosY = lastY;
+                    _lastEuDbIndex.ScrollPosY = lastY;
                     if (_jumpHistory != null)
                     {
-                        _jumpHistory.Push(_mLastEuDbIndex);
+                        _jumpHistory.Push(_lastEuDbIndex);
                     }
                 }
                 else if (e.Value == "click")
@@ -599,7 +599,7 @@ namespace Quavefen.Pages
         {
             try
             {
-                _mLastEuDbIndex = lastIndex;
+                _lastEuDbIndex = lastIndex;
                 await ExpWebView.InvokeScriptAsync("getLastPostionY", null);
             }
             catch (Exception e)
@@ -747,25 +747,25 @@ namespace Quavefen.Pages
                 ReloadPage();
                 return;
             }
-            var objArray1 = this.FindNextWordList();
-            if (objArray1 == null)
+            var wordList = this.FindNextWordList();
+            if (wordList == null)
             {
                 return;
             }
 
             // 1, 点击向前按钮 
             var id = _index - 1;
-            if (id >= 0 && id < objArray1.Count)
+            if (id >= 0 && id < wordList.Count)
             {
-                var item = objArray1.ElementAt(id);
+                var item = wordList.ElementAt(id);
                 _currentEuDbIndex = item.DbIndex;
                 ReloadPage();
                 _index = id;
                 return;
             }
             // 3, 到达最前面
-            id = objArray1.Count - 1;
-            _currentEuDbIndex = objArray1.ToArray()[id].DbIndex;
+            id = wordList.Count - 1;
+            _currentEuDbIndex = wordList.ToArray()[id].DbIndex;
             ReloadPage();
             _index = id;
             return;
@@ -783,16 +783,16 @@ namespace Quavefen.Pages
                 ReloadPage();
                 return;
             }
-            var objArray1 = this.FindNextWordList();
-            if (objArray1 == null)
+            var wordList = this.FindNextWordList();
+            if (wordList == null)
             {
                 return;
             }
             // 2, 点击向后按钮
             var id = _index + 1;
-            if (id < objArray1.Count)
+            if (id < wordList.Count)
             {
-                var item = objArray1.ToArray()[id];
+                var item = wordList.ToArray()[id];
                 _currentEuDbIndex = item.DbIndex;
                 ReloadPage();
                 _index = id;
@@ -800,7 +800,7 @@ namespace Quavefen.Pages
             }
             // 4, 到达末尾时，返到起始位置
             id = 0;
-            _currentEuDbIndex = objArray1.ToArray()[id].DbIndex;
+            _currentEuDbIndex = wordList.ToArray()[id].DbIndex;
             ReloadPage();
             _index = id;
             return;
@@ -964,7 +964,7 @@ namespace Quavefen.Pages
                     inputBox.Text = QuavefenUiHelper.NoteDecodeOrEnCode(defaultText, true);
                 };
 
-                flyout.Confirmed += this.PickerConfirmedEventArgs;
+                flyout.Confirmed += this.EditNotePicker_OnConfirmed;
                 await flyout.ShowAtAsync((FrameworkElement)sender);
             }
             catch
@@ -973,7 +973,7 @@ namespace Quavefen.Pages
             }
         }
 
-        private void PickerConfirmedEventArgs(PickerFlyout sender, PickerConfirmedEventArgs args)
+        private void EditNotePicker_OnConfirmed(PickerFlyout sender, PickerConfirmedEventArgs args)
         {
             var grid = sender.Content as Grid;
             if (grid == null)

@@ -290,7 +290,7 @@ namespace Quavefen.QuavefenApi
             try
             {
                 var url = new Uri("http://api.dictservice.example/api/v2/appsupport/sendsuggestion");
-                const string loginPath = "http://api.dictservice.example/api/v2/appsupport/sendsuggestion";
+                const string suggestPath = "http://api.dictservice.example/api/v2/appsupport/sendsuggestion";
                 var post = new List<KeyValuePair<string, string>>
                     {
                         new KeyValuePair<string, string>("email", email),
@@ -298,11 +298,11 @@ namespace Quavefen.QuavefenApi
                         new KeyValuePair<string, string>("q", content),
                         new KeyValuePair<string, string>("product", QuavefenSetting.WP_Product_Id+GetApplicationVersion())
                     };
-                const string dictionaryQueryUrl = "";
+                const string userAgent = "";
                 var ret =
                     await
                         QuavefenHttpApi.PostAsyncTask(url, post, null,
-                            App.ShareQuavefenLibs().GenerateAuthorizationHead(loginPath), dictionaryQueryUrl, true);
+                            App.ShareQuavefenLibs().GenerateAuthorizationHead(suggestPath), userAgent, true);
 
                 doneDelegate(ret == "OK");
             }

@@ -15,7 +15,7 @@ namespace Quavefen.Support
             _loaderLanguage = loaderLanguage;
         }
 
-        public static string GetText(string p)
+        public static string GetText(string key)
         {
             try
             {
@@ -27,9 +27,9 @@ namespace Quavefen.Support
 
                 // An empty or missing language entry falls through to the main loader, so the
                 // language set only overrides keys it actually defines.
-                var getws = _loaderLanguage.GetString(p);
+                var text = _loaderLanguage.GetString(key);
                 if (_loaderMain != null)
-                    return string.IsNullOrEmpty(getws) ? _loaderMain.GetString(p) : getws;
+                    return string.IsNullOrEmpty(text) ? _loaderMain.GetString(key) : text;
             }
             catch (System.Exception exception)
             {

@@ -65,7 +65,7 @@ public sealed partial class DictCategoryListPage : Page, IComponentConnector {
        var data = (Dictionary < String, Object > ) result;
        _categoryList = (List < DictCategoryItemModel > ) data["dictmanage_categorylist"];
        _onLineList = (ObservableCollection < QuaveFenInfo > ) data["dictmanage_onlinelist"];
-       ShowListViewModel(MyEnum.CategoryList);
+       ShowListViewModel(ListMode.CategoryList);
       });
     }));
     innerTask.Start();
@@ -119,7 +119,7 @@ public sealed partial class DictCategoryListPage : Page, IComponentConnector {
    }
 
    private void AppBarSearch_OnClick(object sender, RoutedEventArgs e) {
-    ShowListViewModel(IsSearching ? MyEnum.CategoryList : MyEnum.SearchList);
+    ShowListViewModel(IsSearching ? ListMode.CategoryList : ListMode.SearchList);
    }
 
    private void RefreshBarAction(bool showSearch) {
@@ -132,20 +132,20 @@ public sealed partial class DictCategoryListPage : Page, IComponentConnector {
    }
 
    private void SearchBox_OnTextChanged(object sender, TextChangedEventArgs e) {
-    var tvalue = SearchBox.Text;
+    var keyWord = SearchBox.Text;
     // Blank or whitespace-only text keeps the previous results rather than clearing them. The
     // match is case-sensitive and assumes every Name and Category is non-null.
-    if (tvalue.Trim().Length == 0) return;
-    OnlineDictListView.ItemsSource = SearchKeyInList(_onLineList, tvalue);
+    if (keyWord.Trim().Length == 0) return;
+    OnlineDictListView.ItemsSource = SearchKeyInList(_onLineList, keyWord);
    }
 
    private void SetPanelVisib(bool vis) {
     SearchBox.Visibility = vis ? Visibility.Visible : Visibility.Collapsed;
    }
 
-   private void ShowListViewModel(MyEnum model) {
+   private void ShowListViewModel(ListMode model) {
     switch (model) {
-    case MyEnum.CategoryList:
+    case ListMode.CategoryList:
      IsSearching = false;
      // ItemsSource is cleared before swapping the template so existing containers are not rendered
      // with the wrong template. Search mode starts empty until text is typed.
@@ -153,14 +153,14 @@ public sealed partial class DictCategoryListPage : Page, IComponentConnector {
      OnlineDictListView.ItemTemplate = CategoryDataTemplate;
      OnlineDictListView.ItemsSource = _categoryList;
      break;
-    case MyEnum.SearchList:
+    case ListMode.SearchList:
      IsSearching = true;
      OnlineDictListView.ItemsSource = null;
      OnlineDictListView.ItemTemplate = SearchResultDataTemplate;
      MPivot.SelectedIndex = 0;
      break;
     }
-    SetPanelVisib(model == MyEnum.SearchList);
+    SetPanelVisib(model == ListMode.SearchList);
     RefreshBarAction(IsSearching);
    }
 
@@ -251,7 +251,7 @@ public sealed partial class DictCategoryListPage : Page, IComponentConnector {
     QuavefenUiHelper.ShowMenuAction(sender, e);
    }
 
-   private enum MyEnum {
+   private enum ListMode {
     CategoryList,
     SearchList
    }

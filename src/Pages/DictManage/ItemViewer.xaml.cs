@@ -14,14 +14,14 @@ namespace Quavefen.Pages.DictManage
             InitializeComponent();
         }
 
-        public void ShowPlaceholder(QuaveFenInfo item, int ori)
+        public void ShowPlaceholder(QuaveFenInfo item, int orientation)
         {
             _item = item;
             // Stays hidden until ShowTitle fills the text.
             SubinfoTextBlock.Opacity = 0;
             ContentSwitchView.Opacity = 0;
             // Orientation 1 keeps a 20 margin and any other value a 140 margin.
-            StackPanel.Width = ori == 1 ? QuavefenUiHelper.GetScreenBounds().Width - 20 : QuavefenUiHelper.GetScreenBounds().Width - 140;
+            StackPanel.Width = orientation == 1 ? QuavefenUiHelper.GetScreenBounds().Width - 20 : QuavefenUiHelper.GetScreenBounds().Width - 140;
             // Leaves room for the 32-wide LeftBorder and 54-wide toggle in the row; on a 480-wide
             // portrait screen this is 460 - 86 = 374.
             RightPanel.Width = StackPanel.Width - 32 - 54;

@@ -52,10 +52,10 @@ namespace Quavefen.Pages.Review
                     LoadProgressRing.Visibility = Visibility.Collapsed;
                     CvsListSource.Source = result;
 
-                    ListViewBase slvZoomedOut = SemanticZoom.ZoomedOutView as ListViewBase;
-                    if (slvZoomedOut != null)
+                    ListViewBase zoomedOutView = SemanticZoom.ZoomedOutView as ListViewBase;
+                    if (zoomedOutView != null)
                     {
-                        slvZoomedOut.ItemsSource = CvsListSource.View.CollectionGroups;
+                        zoomedOutView.ItemsSource = CvsListSource.View.CollectionGroups;
                     }
 
                     SemanticZoom.Visibility = Visibility.Visible;

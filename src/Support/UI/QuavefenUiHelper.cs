@@ -221,10 +221,10 @@ namespace Quavefen.Support.UI
 
                 var file = await StorageFile.GetFileFromApplicationUriAsync(localFileUri);
                 
-                Windows.Storage.Streams.IRandomAccessStream irmr = await file.OpenAsync(FileAccessMode.Read);
+                Windows.Storage.Streams.IRandomAccessStream stream = await file.OpenAsync(FileAccessMode.Read);
                 // The stream starts at offset 0 so the web view always reads the whole file; any
                 // open or lookup failure surfaces as a single "Invalid path" exception.
-                return irmr.GetInputStreamAt(0);
+                return stream.GetInputStreamAt(0);
             }
             catch (Exception)
             {
@@ -315,11 +315,11 @@ namespace Quavefen.Support.UI
 
         public static void ShowMenuAction(object sender, HoldingRoutedEventArgs e)
         {
-            FrameworkElement send = sender as FrameworkElement;
+            FrameworkElement element = sender as FrameworkElement;
             // The sender must have an attached flyout; it is shown anchored to the element that
             // was held.
-            FlyoutBase ss = FlyoutBase.GetAttachedFlyout(send);
-            ss.ShowAt(send);
+            FlyoutBase flyout = FlyoutBase.GetAttachedFlyout(element);
+            flyout.ShowAt(element);
         }
 
 

@@ -28,12 +28,12 @@ namespace Windows.Graphics.Display
         internal bool Rotate()
         {
             var allowed = AutoRotationPreferences == DisplayOrientations.None ? DisplayOrientations.Landscape | DisplayOrientations.Portrait | DisplayOrientations.LandscapeFlipped | DisplayOrientations.PortraitFlipped : AutoRotationPreferences;
-            var landscape = (CurrentOrientation & (DisplayOrientations.Portrait | DisplayOrientations.PortraitFlipped)) != 0;
-            var choices = landscape ? new[] { DisplayOrientations.Landscape, DisplayOrientations.LandscapeFlipped } : new[] { DisplayOrientations.Portrait, DisplayOrientations.PortraitFlipped };
+            var toLandscape = (CurrentOrientation & (DisplayOrientations.Portrait | DisplayOrientations.PortraitFlipped)) != 0;
+            var choices = toLandscape ? new[] { DisplayOrientations.Landscape, DisplayOrientations.LandscapeFlipped } : new[] { DisplayOrientations.Portrait, DisplayOrientations.PortraitFlipped };
             var next = choices.FirstOrDefault(o => (allowed & o) != 0);
             if (next == DisplayOrientations.None) return false;
             CurrentOrientation = next;
-            Window.Current.Bounds = landscape ? new Rect(0, 0, Window.PortraitHeight, Window.PortraitWidth) : new Rect(0, 0, Window.PortraitWidth, Window.PortraitHeight);
+            Window.Current.Bounds = toLandscape ? new Rect(0, 0, Window.PortraitHeight, Window.PortraitWidth) : new Rect(0, 0, Window.PortraitWidth, Window.PortraitHeight);
             OrientationChanged?.Invoke(this, null);
             return true;
         }
