@@ -2,7 +2,7 @@ using System.Text.RegularExpressions;
 
 namespace Quavefen.Tests;
 
-/// <summary>Issue 5: register and log in (also with QQ and Weibo), sync the word lists, log out.</summary>
+/// <summary>Register and log in (also with QQ and Weibo), sync the word lists, log out.</summary>
 public class AccountTests
 {
     private const string Password = "secret1";

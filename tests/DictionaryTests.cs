@@ -2,7 +2,7 @@ using System.Text.RegularExpressions;
 
 namespace Quavefen.Tests;
 
-/// <summary>Issue 7: the dictionary manager, downloads from the catalogue, online dictionaries and importing a folder.</summary>
+/// <summary>The dictionary manager, downloads from the catalogue, online dictionaries and importing a folder.</summary>
 public class DictionaryTests
 {
     private static void MakeDicts(string dir)

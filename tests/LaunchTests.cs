@@ -1,6 +1,6 @@
 namespace Quavefen.Tests;
 
-/// <summary>Issue 2: the app launches on the phone stand-in, survives suspend and resume, and a relaunch after termination.</summary>
+/// <summary>The app launches on the phone stand-in, survives suspend and resume, and a relaunch after termination.</summary>
 public class LaunchTests
 {
     [Fact]

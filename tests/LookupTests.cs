@@ -1,6 +1,6 @@
 namespace Quavefen.Tests;
 
-/// <summary>Issue 3: live search, history, the word page and opening a word by protocol.</summary>
+/// <summary>Live search, history, the word page and opening a word by protocol.</summary>
 public class LookupTests
 {
     private const string Link = "navigate ExpWebView http://www.dictionary.example/winrt/";

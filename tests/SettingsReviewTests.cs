@@ -1,6 +1,6 @@
 namespace Quavefen.Tests;
 
-/// <summary>Issue 8: settings, feedback, rating and review.</summary>
+/// <summary>Settings, feedback, rating and review.</summary>
 public class SettingsReviewTests
 {
     private static readonly string[] General = { "Lock the screen in portrait", "Use the system accent colour", "Show the keyboard at start", "Use the English keyboard", "Sync automatically" };

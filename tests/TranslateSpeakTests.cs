@@ -1,6 +1,6 @@
 namespace Quavefen.Tests;
 
-/// <summary>Issue 6: translation and speech through the service stand-in.</summary>
+/// <summary>Translation and speech through the service stand-in.</summary>
 public class TranslateSpeakTests
 {
     private const string Sentence = "the child saw a big house";

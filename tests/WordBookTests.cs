@@ -1,6 +1,6 @@
 namespace Quavefen.Tests;
 
-/// <summary>Issue 4: word books, study lists and notes.</summary>
+/// <summary>Word books, study lists and notes.</summary>
 public class WordBookTests
 {
     private const string Cmd = "navigate ExpWebView http://www.dictionary.example/winrt/cmd/";
